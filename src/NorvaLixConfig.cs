@@ -578,11 +578,13 @@ namespace NorvaLix
 
         /// <summary>
         /// Overwrites CampaignData in every row, relying on the single row seeded at database
-        /// creation. Unlike the other helpers, SQLite errors propagate to the caller.
+        /// creation, and in CURRENT_CAMPAIGN_DATA, which every reader uses. Unlike the other
+        /// helpers, SQLite errors propagate to the caller.
         /// </summary>
         public static void updateCampaignData(string campaignData)
         {
             string db_filename = LOCAL_DIRECTORY + NorvaLixConfig.LOCAL_DB;
+            CURRENT_CAMPAIGN_DATA = campaignData;
 
             using (SQLiteConnection m_dbConnection = new SQLiteConnection("Data Source=" + db_filename))
             {

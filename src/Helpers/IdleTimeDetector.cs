@@ -42,6 +42,13 @@ namespace NorvaLix.Helpers
         }
     }
 
+    internal struct LASTINPUTINFO
+    {
+        public uint cbSize;
+
+        public uint dwTime;
+    }
+
     public class IdleTimeInfo
     {
         public DateTime LastInputTime { get; internal set; }

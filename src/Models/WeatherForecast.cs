@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using System;
 using System.Json;
+using JsonObject = System.Json.JsonObject;
 using System.Threading.Tasks;
 using RestSharp;
 using NorvaLix.Models.RESTResponse;

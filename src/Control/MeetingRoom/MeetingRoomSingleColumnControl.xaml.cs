@@ -357,13 +357,3 @@ namespace NorvaLix.Control.MeetingRoom
 
     }
 }
-
-namespace NorvaLix.Helpers
-{
-    internal struct LASTINPUTINFO
-    {
-        public uint cbSize;
-
-        public uint dwTime;
-    }
-}

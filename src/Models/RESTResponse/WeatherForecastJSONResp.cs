@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using RestSharp;
 using NorvaLix.Models.Binding;
 using System.Json;
+using JsonObject = System.Json.JsonObject;
 
 namespace NorvaLix.Models.RESTResponse
 {
