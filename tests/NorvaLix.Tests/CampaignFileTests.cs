@@ -3,7 +3,6 @@ using System.Json;
 using System.Linq;
 using NorvaLix.Helpers;
 using NorvaLix.Models;
-using NorvaLix.Models.Binding;
 using Xunit;
 
 namespace NorvaLix.Tests
@@ -56,7 +55,7 @@ namespace NorvaLix.Tests
 
         public CampaignFileTests()
         {
-            NorvaLixConfig.player = new Player { uuid = "player-1" };
+            NorvaLixConfig.player = new Models.Binding.Player { uuid = "player-1" };
         }
 
         [Fact]

@@ -34,7 +34,7 @@ namespace NorvaLix.Tests
             }
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Directory.Delete(root, true);
         }
