@@ -14,13 +14,9 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
-using WpfAnimatedGif;
-using Vlc.DotNet.Core;
-using Vlc.DotNet.Wpf;
 using Matrix = System.Windows.Media.Matrix;
 using TextPointer = System.Windows.Documents.TextPointer;
 using System.Globalization;
-using Microsoft.Toolkit.Wpf.UI.Controls;
 using Microsoft.Win32;
 
 namespace NorvaLix

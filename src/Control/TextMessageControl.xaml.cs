@@ -10,7 +10,6 @@ using System.Windows.Interactivity;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Documents;
-using NorvaLix.Shapes;
 using System.Json;
 using NorvaLix.Helpers;
 using System.Deployment.Application;

@@ -1,4 +1,3 @@
-using Microsoft.Toolkit.Win32.UI.Controls.Interop.WinRT;
 using mshtml;
 using NorvaLix.EventHandler;
 using System;

@@ -1,4 +1,3 @@
-using Microsoft.Toolkit.Win32.UI.Controls.Interop.WinRT;
 using NorvaLix.EventHandler;
 using System;
 using System.Timers;
@@ -27,6 +26,7 @@ namespace NorvaLix.Control
             this.Loaded += WebURLControl_Loaded;
             // A pending URL is navigated both here and after the awaited initialization.
             webView.CoreWebView2InitializationCompleted += WebView_CoreWebView2InitializationCompleted;
+            webView.NavigationStarting += WebView_NavigationStarting;
             InitializeAsync();
             myTimer = new System.Timers.Timer();
             myTimer.Elapsed += new ElapsedEventHandler(CheckURLChanged);
@@ -72,7 +72,7 @@ namespace NorvaLix.Control
             }
         }
 
-        private void WebView_NavigationStarting(object sender, WebViewControlNavigationStartingEventArgs e)
+        private void WebView_NavigationStarting(object sender, Microsoft.Web.WebView2.Core.CoreWebView2NavigationStartingEventArgs e)
         {
             notifyInteractiveOccur();
         }

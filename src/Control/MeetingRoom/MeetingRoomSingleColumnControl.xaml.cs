@@ -6,7 +6,6 @@ using System.Json;
 using System.Collections.Generic;
 using NorvaLix.Helpers;
 using System.Globalization;
-using NorvaLix.Event;
 using System.Timers;
 
 namespace NorvaLix.Control.MeetingRoom
