@@ -1,0 +1,43 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace NorvaLix.Control
+{
+    /// <summary>
+    /// Plays one YouTube video in the block through YouTube's embed page in a WebView2.
+    /// </summary>
+    public partial class YoutubeControl : UserControl
+    {
+        public static readonly RoutedEvent ClickEvent = EventManager.RegisterRoutedEvent(
+            "Click",
+            RoutingStrategy.Bubble,
+            typeof(RoutedEventHandler),
+            typeof(YoutubeControl));
+
+        public YoutubeControl()
+        {
+            InitializeComponent();
+            this.PreviewMouseLeftButtonUp += (sender, args) => RaiseEvent(new RoutedEventArgs(ClickEvent));
+        }
+
+        public event RoutedEventHandler Click
+        {
+            add { AddHandler(ClickEvent, value); }
+            remove { RemoveHandler(ClickEvent, value); }
+        }
+
+        /// <summary>
+        /// Setting Source starts the WebView2 when it has not started yet; the video plays at once.
+        /// </summary>
+        public void SetYoutubeID(string videoid)
+        {
+            webView.Source = new Uri("https://www.youtube.com/embed/" + Uri.EscapeDataString(videoid) + "?autoplay=1");
+        }
+
+        private void UserControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            webView.Dispose();
+        }
+    }
+}
