@@ -24,6 +24,7 @@ namespace NorvaLix
         public static string API_HOSTNAME = "https://app.display-service.example";
         public static string API_SERVICE_URL = "/index.php/api/service/v7/";
         public static string API_HOSTNAME_SERVICE = API_HOSTNAME + API_SERVICE_URL;
+        public static string WEATHER_HOSTNAME = "http://api.openweathermap.org";
         /// <summary>
         /// Only a default; initialApplication replaces it with a folder under the user's roaming
         /// AppData, so anything read before that call uses the base-directory path.

@@ -18,7 +18,7 @@ namespace NorvaLix.Models
     {
         public static async Task<WeatherForecastJSONResp> getCurrent()
         {
-            var client = new RestClient("http://api.openweathermap.org");
+            var client = new RestClient(NorvaLixConfig.WEATHER_HOSTNAME);
             RestRequest request;
             // Screen-specific coordinates are used only when both are non-empty; otherwise the
             // geolocated position is sent.
@@ -69,7 +69,7 @@ namespace NorvaLix.Models
         /// </summary>
         public static async Task<WeatherForecastJSONResp> getDaily()
         {
-            var client = new RestClient("http://api.openweathermap.org");
+            var client = new RestClient(NorvaLixConfig.WEATHER_HOSTNAME);
             RestRequest request;
             if (NorvaLixConfig.player.data_latitude != null && NorvaLixConfig.player.data_latitude != "" && NorvaLixConfig.player.data_longitude != null && NorvaLixConfig.player.data_longitude != "")
             {

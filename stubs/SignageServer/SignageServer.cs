@@ -1,5 +1,5 @@
 // Stand-in of the signage back office (device registration, verification, campaign check and
-// download notices) and of the ads report server. It answers from what it is sent and what it
+// download notices), of the ads report server and of the outside weather service. It answers from what it is sent and what it
 // holds; its licence check always refuses and its billing answers unpaid until a test's own call
 // marks a screen paid.
 using System;
@@ -95,18 +95,27 @@ namespace SignageServer
                 {
                     return;
                 }
+                string path = context.Request.Url.AbsolutePath.Trim('/');
                 JObject answer;
                 try
                 {
-                    string body = new StreamReader(context.Request.InputStream).ReadToEnd();
-                    lock (sync) answer = Answer(context.Request.Url.AbsolutePath.Trim('/'), HttpUtility.ParseQueryString(body));
+                    if (path.StartsWith("data/2.5/"))
+                    {
+                        answer = Weather(path, context.Request.QueryString["lat"], context.Request.QueryString["lon"]);
+                        context.Response.StatusCode = answer == null ? 404 : answer.ContainsKey("cod") ? 400 : 200;
+                    }
+                    else
+                    {
+                        string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                        lock (sync) answer = Answer(path, HttpUtility.ParseQueryString(body));
+                    }
                 }
                 catch (Exception e)
                 {
                     answer = Error("9999", e.Message);
                 }
-                byte[] bytes = System.Text.Encoding.UTF8.GetBytes(answer.ToString(Formatting.None));
-                context.Response.ContentType = "application/json";
+                byte[] bytes = System.Text.Encoding.UTF8.GetBytes(answer == null ? "Not found" : answer.ToString(Formatting.None));
+                context.Response.ContentType = answer == null ? "text/plain" : "application/json";
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 context.Response.Close();
             }
@@ -206,6 +215,61 @@ namespace SignageServer
                 lastId = Math.Max(lastId, (int)row["id"]);
             }
             return new JObject { ["status"] = 1, ["data"] = new JObject { ["last_id"] = lastId } };
+        }
+
+        private static readonly string[][] Skies =
+        {
+            new[] { "clear sky", "01d" }, new[] { "few clouds", "02d" }, new[] { "broken clouds", "04d" },
+            new[] { "light rain", "10d" }, new[] { "thunderstorm", "11d" }, new[] { "snow", "13d" }
+        };
+
+        /// <summary>
+        /// The weather at the coordinates: warmer nearer the equator, the sky and the day-to-day
+        /// swing taken from the longitude. Coordinates that are not numbers get a 400 answer with
+        /// "cod", as the weather service gives; another call gets null (404).
+        /// </summary>
+        private static JObject Weather(string path, string lat, string lon)
+        {
+            if (!double.TryParse(lat, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double latitude)
+                || !double.TryParse(lon, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double longitude))
+            {
+                return new JObject { ["cod"] = "400", ["message"] = "wrong latitude or longitude" };
+            }
+            var coord = new JObject { ["lat"] = latitude, ["lon"] = longitude };
+            double warmth = Math.Round(32 - Math.Abs(latitude) * 0.45, 1);
+            long today = (long)(DateTime.UtcNow.Date - new DateTime(1970, 1, 1)).TotalSeconds;
+            Func<int, JArray> sky = day =>
+            {
+                string[] s = Skies[(int)(Math.Abs(longitude) + day) % Skies.Length];
+                return new JArray(new JObject { ["description"] = s[0], ["icon"] = s[1] });
+            };
+            if (path == "data/2.5/weather")
+            {
+                return new JObject
+                {
+                    ["coord"] = coord,
+                    ["name"] = lat + "," + lon,
+                    ["dt"] = today,
+                    ["weather"] = sky(0),
+                    ["main"] = new JObject { ["temp"] = warmth, ["temp_min"] = warmth - 4, ["temp_max"] = warmth + 3 }
+                };
+            }
+            if (path == "data/2.5/forecast/daily")
+            {
+                var list = new JArray();
+                for (int day = 0; day < 7; day++)
+                {
+                    double swing = (Math.Abs(longitude) + day * 3) % 5 - 2;
+                    list.Add(new JObject
+                    {
+                        ["dt"] = today + day * 86400L,
+                        ["temp"] = new JObject { ["day"] = warmth + swing, ["min"] = warmth + swing - 4, ["max"] = warmth + swing + 3 },
+                        ["weather"] = sky(day)
+                    });
+                }
+                return new JObject { ["city"] = new JObject { ["name"] = lat + "," + lon, ["coord"] = coord }, ["cnt"] = list.Count, ["list"] = list };
+            }
+            return null;
         }
 
         private static JObject Error(string code, string detail)
