@@ -13,16 +13,13 @@ using Newtonsoft.Json;
 using System.Windows.Media.Animation;
 using System.Windows.Input;
 using NorvaLix.Helpers;
-using RestSharp;
 using NorvaLix.Models;
 using NorvaLix.Models.RESTResponse;
 using System.Windows.Threading;
-using NorvaLix.Models.Player.Content;
 using NorvaLix.Models.Binding;
 using System.Windows.Media.Effects;
 using System.Security.Cryptography;
 using System.IO.Compression;
-using IePlayer.Helpers;
 using System.Timers;
 using System.Globalization;
 using System.Windows.Forms.VisualStyles;
@@ -269,7 +266,7 @@ namespace NorvaLix
 
         private async void getCampaign()
         {
-            var task = Player.checkCampaign();
+            var task = NorvaLix.Models.Player.checkCampaign();
             var response = await task;
 
             // A blocking retry prompt appears only when there is an error and no cached campaign
@@ -554,7 +551,7 @@ namespace NorvaLix
             currentPositionFileDownloading = -1;
 
             lblDownload.Content = "Notifying server to start download";
-            var task = Player.notifyStartDownloadCampaign(dictCampaignFiles);
+            var task = NorvaLix.Models.Player.notifyStartDownloadCampaign(dictCampaignFiles);
 
             var error = await task;
 
@@ -597,7 +594,7 @@ namespace NorvaLix
 
                 lblDownload.Content = "Notifying server to downloading next file";
 
-                var task = Player.notifyDownloadingFileInCampaign(dictCampaignFiles);
+                var task = NorvaLix.Models.Player.notifyDownloadingFileInCampaign(dictCampaignFiles);
 
                 var error = await task;
 
@@ -715,7 +712,7 @@ namespace NorvaLix
         {
             lblDownload.Content = "Notifying server to finishing download task";
 
-            var task = Player.notifyFinishDownloadCampaign(dictCampaignFiles);
+            var task = NorvaLix.Models.Player.notifyFinishDownloadCampaign(dictCampaignFiles);
 
             var error = await task;
 

@@ -134,9 +134,8 @@ namespace NorvaLix {
                 // raised the event; one QR image is shared across the whole screen.
                 for (int i = 0; i < myGrid.Children.Count; i++)
                 {
-                    // Direct cast: every child of myGrid must be a UserControl, or this throws
-                    // InvalidCastException before the type check runs.
-                    UserControl child = (UserControl)myGrid.Children[i];
+                    // myGrid also holds the network-status Image, which the type check skips.
+                    UIElement child = myGrid.Children[i];
                     if (child is DynamicQRCodeControl)
                     {
                         var c = (DynamicQRCodeControl)child;

@@ -27,6 +27,11 @@ namespace NorvaLix
     public partial class SignageWindow : Window
     {
         Dictionary<String, String> cachedDownloadFile; 
+        // Built by the hand-written InitializeComponent: the window has no XAML.
+        private bool _contentLoaded;
+        private Window rootWindow;
+        private Grid rootGrid;
+        private Canvas myGrid;
         private JsonObject currentCampaign;
         private int layoutIndex;
         private System.Timers.Timer myTimer = null;
@@ -298,8 +303,8 @@ namespace NorvaLix
 
         private async void TrackingAds(System.Object source, ElapsedEventArgs e)
         {
-            Task<RESTResponse.AdsTrackingResp> task = Player.trackingAds();
-            RESTResponse.AdsTrackingResp adsTrackingResp = await task;
+            Task<Models.RESTResponse.AdsTrackingResp> task = Player.trackingAds();
+            Models.RESTResponse.AdsTrackingResp adsTrackingResp = await task;
             // Reported rows are removed only after a successful response, up to and including
             // lastID. On error they stay and are sent again on the next minute.
             if (adsTrackingResp.error != null) return;

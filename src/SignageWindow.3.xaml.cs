@@ -5,14 +5,11 @@ using System.Net.NetworkInformation;
 using System.Device.Location;
 using NorvaLix.Control;
 using NorvaLix.Models;
-using NorvaLix.Utils;
-using NorvaLix.Enums;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Json;
 using Newtonsoft.Json;
-using RestSharp;
 using System.Windows.Interop;
 using System.Runtime.CompilerServices;
 using Microsoft.Win32;
@@ -27,8 +24,6 @@ namespace NorvaLix
     /// </summary>
     public partial class SignageWindow : Window
     {
-        Dictionary<string, string> cachedDownloadFile;
-
         /// <summary>
         /// Builds the video area for one layout block and returns it sized and placed; a tap on it
         /// links to at most one target. The block detail passed in is changed in place and stored

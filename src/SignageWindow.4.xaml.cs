@@ -7,7 +7,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Newtonsoft.Json;
-using RestSharp;
 
 namespace NorvaLix
 {

@@ -82,11 +82,11 @@ namespace NorvaLix
             rootWindow.Loaded += new RoutedEventHandler(rootWindow_Loaded);
             rootWindow.SizeChanged += new SizeChangedEventHandler(DoSizeChanged);
             rootWindow.Unloaded += new RoutedEventHandler(RootWindow_Unloaded);
-            rootWindow.Closed += new EventHandler(RootWindow_Closed);
+            rootWindow.Closed += new System.EventHandler(RootWindow_Closed);
             rootWindow.MouseRightButtonDown += new MouseButtonEventHandler(mouseRightButtonDown);
             rootWindow.MouseLeftButtonDown += new MouseButtonEventHandler(RootWindow_MouseLeftButtonDown);
             rootWindow.MouseDown += new MouseButtonEventHandler(RootWindow_MouseDown);
-            rootWindow.Deactivated += new EventHandler(RootWindow_Deactivated);
+            rootWindow.Deactivated += new System.EventHandler(RootWindow_Deactivated);
 
             rootGrid = new Grid();
             myGrid = new Canvas();

@@ -302,7 +302,8 @@ namespace NorvaLix {
 			Application.Current.Dispatcher.Invoke(new Action(() => {
 				for (int i = 0; i < myGrid.Children.Count; i++)
 				{
-					var myUserControl = (UserControl)(object)myGrid.Children[i];
+					// Only the blocks are placed by ratio; the network-status icon keeps its place.
+					if (!(myGrid.Children[i] is UserControl myUserControl)) continue;
 					var myBlockDetail = (BlockDetail)myUserControl.GetValue(UserControl.TagProperty);
 
 					myUserControl.Margin = new Thickness(GetWidth_PixelFromRatio(myBlockDetail.Left), GetHeight_PixelFromRatio(myBlockDetail.Top), 0, 0);

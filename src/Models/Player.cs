@@ -18,6 +18,13 @@ namespace NorvaLix.Models
     class Player
     {
         /// <summary>
+        /// The server's last campaign data in this run. The stored data can differ from it while a
+        /// permanent campaign that the windows swapped in is playing, so a change is judged
+        /// against this answer once there is one.
+        /// </summary>
+        private static string lastCampaignData;
+
+        /// <summary>
         /// Asks the server for this screen's campaign data, sending the playing campaign and the
         /// device details. Data that differs from the stored campaign is saved, and isUpdated is
         /// then true.
@@ -37,12 +44,13 @@ namespace NorvaLix.Models
             }
 
             checkCampaignResp.campaignData = response.Content;
-            if (response.Content != NorvaLixConfig.CURRENT_CAMPAIGN_DATA)
+            if (response.Content != (lastCampaignData ?? NorvaLixConfig.CURRENT_CAMPAIGN_DATA))
             {
                 System.Console.WriteLine("CAMPAIGN DATA UPDATED");
                 NorvaLixConfig.updateCampaignData(response.Content);
                 checkCampaignResp.isUpdated = true;
             }
+            lastCampaignData = response.Content;
 
             return checkCampaignResp;
         }

@@ -72,13 +72,13 @@ namespace Unosquare.FFME
         public bool IsMuted
         {
             get { return player.IsMuted; }
-            set { player.IsMuted = value; }
+            set { run(() => player.IsMuted = value); }
         }
 
         public TimeSpan Position
         {
             get { return player.Position; }
-            set { player.Position = value; }
+            set { run(() => player.Position = value); }
         }
 
         /// <summary>
@@ -88,28 +88,50 @@ namespace Unosquare.FFME
         {
             isOpen = false;
             isPlaying = false;
-            player.Source = source;
-            player.Pause();
+            run(() =>
+            {
+                player.Source = source;
+                player.Pause();
+            });
         }
 
         public void Play()
         {
-            player.Play();
             isPlaying = true;
+            run(() => player.Play());
         }
 
         public void Stop()
         {
-            player.Stop();
             isPlaying = false;
+            run(() => player.Stop());
         }
 
         public void Close()
         {
-            player.Close();
-            player.Source = null;
             isOpen = false;
             isPlaying = false;
+            run(() =>
+            {
+                player.Close();
+                player.Source = null;
+            });
+        }
+
+        /// <summary>
+        /// The commands may come from any thread, as the player's timers send them; WPF's
+        /// MediaElement takes them on its own.
+        /// </summary>
+        private void run(Action command)
+        {
+            if (Dispatcher.CheckAccess())
+            {
+                command();
+            }
+            else
+            {
+                Dispatcher.BeginInvoke(command);
+            }
         }
     }
 
