@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Json;
 using System.Threading.Tasks;
@@ -34,7 +35,7 @@ namespace NorvaLix.Models
             RestRequest request = newServiceRequest("checkCampaign");
             request.AddParameter("playing_campaign", campaignUuid ?? "");
             request.AddParameter("device_info", DeviceInfoHelper.GetDeviceInfo(campaignUuid));
-            IRestResponse response = await execute(new RestClient(NorvaLixConfig.API_HOSTNAME_SERVICE), request);
+            IRestResponse response = await execute(NorvaLixConfig.API_HOSTNAME_SERVICE, request);
 
             CheckCampaignResp checkCampaignResp = new CheckCampaignResp();
             checkCampaignResp.error = getError(response);
@@ -79,7 +80,7 @@ namespace NorvaLix.Models
             RestRequest request = new RestRequest(Method.POST);
             request.AddParameter("api_key", NorvaLixConfig.adsReportAPIKey);
             request.AddParameter("reports", JsonConvert.SerializeObject(AdsDisplayReport.GetAllReports()));
-            IRestResponse response = await execute(new RestClient(NorvaLixConfig.adsReportServer), request);
+            IRestResponse response = await execute(NorvaLixConfig.adsReportServer, request);
 
             AdsTrackingResp adsTrackingResp = new AdsTrackingResp();
             adsTrackingResp.error = getError(response);
@@ -98,7 +99,7 @@ namespace NorvaLix.Models
         {
             RestRequest request = newServiceRequest(resource);
             request.AddParameter("campaign_files", JsonConvert.SerializeObject(campaignFiles));
-            IRestResponse response = await execute(new RestClient(NorvaLixConfig.API_HOSTNAME_SERVICE), request);
+            IRestResponse response = await execute(NorvaLixConfig.API_HOSTNAME_SERVICE, request);
             return getError(response);
         }
 
@@ -114,8 +115,21 @@ namespace NorvaLix.Models
             return request;
         }
 
-        private static async Task<IRestResponse> execute(RestClient client, RestRequest request)
+        /// <summary>
+        /// A host that is not a URL, such as an ads report server the campaign leaves empty,
+        /// gives a response without an answer, as a call that failed.
+        /// </summary>
+        private static async Task<IRestResponse> execute(string host, RestRequest request)
         {
+            RestClient client;
+            try
+            {
+                client = new RestClient(host);
+            }
+            catch (Exception e) when (e is ArgumentException || e is UriFormatException)
+            {
+                return new RestResponse { ErrorMessage = e.Message };
+            }
             request.ReadWriteTimeout = 20000;
             client.Timeout = 20000;
             return await client.ExecuteTaskAsync(request);

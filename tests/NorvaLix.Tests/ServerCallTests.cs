@@ -106,6 +106,10 @@ namespace NorvaLix.Tests
             AdsDisplayReport.insert(new AdsDisplayReport("ad-1", "First", 1000, 6000, 5));
             AdsDisplayReport.insert(new AdsDisplayReport("ad-2", "Second", 6000, 16000, 10));
 
+            NorvaLixConfig.adsReportServer = "";
+            Assert.Equal("0001", Player.trackingAds().Result.error.code);
+            NorvaLixConfig.adsReportServer = server.Url + "/ads/report";
+
             AdsTrackingResp sent = Player.trackingAds().Result;
             AdsDisplayReport.insert(new AdsDisplayReport("ad-3", "Third", 16000, 17000, 1));
             AdsDisplayReport.removeCurrentAndBefore(sent.lastID);
