@@ -27,8 +27,8 @@ namespace NorvaLix.Models
 
         /// <summary>
         /// Asks the server for this screen's campaign data, sending the playing campaign and the
-        /// device details. Data that differs from the stored campaign is saved, and isUpdated is
-        /// then true.
+        /// device details. Data that differs from the server's last answer (from the stored
+        /// campaign before the first one) is saved, and isUpdated is then true.
         /// </summary>
         public static async Task<CheckCampaignResp> checkCampaign(string campaignUuid = null)
         {
