@@ -1,30 +1,47 @@
-// Stand-in of AudioSwitcher.AudioApi.CoreAudio: a plain audio device that keeps its volume in
-// memory. It does not touch the sound card; it only lets the player's volume calls run.
+// Stand-in of AudioSwitcher.AudioApi.CoreAudio: the default playback device of the sound card,
+// reached through NAudio's Core Audio API (the render endpoint's master volume). Where no audio
+// device can be reached (no sound card, or off Windows), DefaultPlaybackDevice is null.
 using System;
+using NAudio.CoreAudioApi;
 
 namespace AudioSwitcher.AudioApi.CoreAudio
 {
     public class CoreAudioController
     {
-        private static readonly CoreAudioDevice defaultDevice = new CoreAudioDevice();
-
         public CoreAudioDevice DefaultPlaybackDevice
         {
-            get { return defaultDevice; }
+            get
+            {
+                try
+                {
+                    var enumerator = new MMDeviceEnumerator();
+                    return new CoreAudioDevice(enumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia));
+                }
+                catch (Exception err)
+                {
+                    Console.WriteLine(err.Message.ToString());
+                    return null;
+                }
+            }
         }
     }
 
     public class CoreAudioDevice
     {
-        private double volume = 100;
+        private readonly MMDevice device;
+
+        public CoreAudioDevice(MMDevice device)
+        {
+            this.device = device;
+        }
 
         /// <summary>
-        /// Volume on a 0-100 scale; values outside it are clamped.
+        /// Master volume on a 0-100 scale; values outside it are clamped.
         /// </summary>
         public double Volume
         {
-            get { return volume; }
-            set { volume = Math.Max(0, Math.Min(100, value)); }
+            get { return Math.Round(device.AudioEndpointVolume.MasterVolumeLevelScalar * 100); }
+            set { device.AudioEndpointVolume.MasterVolumeLevelScalar = (float)(Math.Max(0, Math.Min(100, value)) / 100); }
         }
     }
 }
