@@ -123,7 +123,36 @@ namespace NorvaLix.Control
 
         public void SetMixedMediaItems(ArrayList mixedMediaItems)
         {
-            this.mixedMediaItems = MixedPlaylistItems.playable(mixedMediaItems, cachedDownloadFile);
+            // The playlist is rebuilt from scratch. Websites are always kept. Images and videos
+            // are kept only if their source is a key in cachedDownloadFile. Any other type is
+            // dropped.
+            this.mixedMediaItems = new ArrayList();
+
+            for (int i = 0; i < mixedMediaItems.Count; i++)
+            {
+                MixedMedia mixedMediaItem = (MixedMedia)mixedMediaItems[i];
+                string source = null;
+                if (mixedMediaItem.type == "image")
+                {
+                    source = mixedMediaItem.source;
+                }
+                else if (mixedMediaItem.type == "video")
+                {
+                    source = mixedMediaItem.source;
+                }
+                else if (mixedMediaItem.type == "website")
+                {
+                    this.mixedMediaItems.Add(mixedMediaItem);
+                }
+
+                // add only if file already in cached folder
+                if (source == null || !cachedDownloadFile.ContainsKey(source)) continue;
+                // The cache maps a source to a file name relative to
+                // NorvaLixConfig.LOCAL_DIRECTORY. Players use localSource, never the remote
+                // source.
+                mixedMediaItem.localSource = NorvaLixConfig.LOCAL_DIRECTORY + cachedDownloadFile[source];
+                this.mixedMediaItems.Add(mixedMediaItem);
+            }
         }
 
         private void MyMediaElement_MediaFailed(object sender, ExceptionRoutedEventArgs e)
@@ -144,12 +173,31 @@ namespace NorvaLix.Control
                 if (mixedMediaItems.Count <= 0) return;
             }
 
-            // close the state: the item that just finished sits one slot back; the call from
-            // StartPlay records nothing.
-            MixedPlaylistItems.reportShown(mixedMediaItems, currentMediaIndex - 1, tsStartShowing);
+            // close the state
+            int shownMediaIndex = currentMediaIndex - 1;
+            // tsStartShowing is -1 until the first advance, so the call from StartPlay records
+            // nothing.
+            if(shownMediaIndex > -1 && mixedMediaItems != null && mixedMediaItems.Count > shownMediaIndex && tsStartShowing > -1)
+            {
+                // Local wall-clock milliseconds since 1970 minus the local UTC offset gives UTC
+                // epoch milliseconds. For example, at 08:00 local time in UTC+7 the stamp
+                // corresponds to 01:00 UTC. tsStartShowing is built the same way, so the
+                // difference between the two is the on-screen time.
+                long tsEndShowing = (long)(DateTime.Now.Subtract(new DateTime(1970, 1, 1)).TotalMilliseconds - TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow).TotalMilliseconds);
+                long difftime = tsEndShowing - tsStartShowing;
+                if(difftime > 0)
+                {
+                    MixedMedia shownMediaItem = (MixedMedia)mixedMediaItems[shownMediaIndex];
+                    // Seconds are rounded with Math.Round, which rounds halves to even. So 4500 ms
+                    // reports 4 s, 5500 ms reports 6 s, and 400 ms reports 0 s. A difference of
+                    // zero or less writes no report.
+                    AdsDisplayReport adsDisplayReport = new AdsDisplayReport(shownMediaItem.content_uuid, shownMediaItem.content_name, tsStartShowing, tsEndShowing, (int)Math.Round((float)(difftime / 1000f)));
+                    AdsDisplayReport.insert(adsDisplayReport);
+                }
+            }
 
             // start state baru
-            tsStartShowing = MixedPlaylistItems.now();
+            tsStartShowing = (long)(DateTime.Now.Subtract(new DateTime(1970, 1, 1)).TotalMilliseconds - TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow).TotalMilliseconds);
 
             if (currentMediaIndex >= mixedMediaItems.Count)
             {
@@ -397,7 +445,17 @@ namespace NorvaLix.Control
 
             // The item still on screen at unload is reported the same way nextMedia reports a
             // finished item.
-            MixedPlaylistItems.reportShown(mixedMediaItems, currentMediaIndex, tsStartShowing);
+            if(currentMediaIndex > -1 && mixedMediaItems != null && mixedMediaItems.Count > currentMediaIndex && tsStartShowing > -1)
+            {
+                long tsEndShowing = (long)(DateTime.Now.Subtract(new DateTime(1970, 1, 1)).TotalMilliseconds - TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow).TotalMilliseconds);
+                long difftime = tsEndShowing - tsStartShowing;
+                if (difftime > 0)
+                {
+                    MixedMedia mixedMediaItem = (MixedMedia)mixedMediaItems[currentMediaIndex];
+                    AdsDisplayReport adsDisplayReport = new AdsDisplayReport(mixedMediaItem.content_uuid, mixedMediaItem.content_name, tsStartShowing, tsEndShowing, (int)Math.Round((float)(difftime / 1000f)));
+                    AdsDisplayReport.insert(adsDisplayReport);
+                }
+            }
 
             // Timers are stopped last, and their fields are nulled so any callback already queued
             // skips its work.

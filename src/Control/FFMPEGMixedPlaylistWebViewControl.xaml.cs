@@ -98,7 +98,32 @@ namespace NorvaLix.Control
 
         public void SetMixedMediaItems(ArrayList mixedMediaItems)
         {
-            this.mixedMediaItems = MixedPlaylistItems.playable(mixedMediaItems, cachedDownloadFile);
+            // The playlist is rebuilt from scratch. Websites are always kept. Images and videos
+            // are kept only if their source is a key in cachedDownloadFile.
+            this.mixedMediaItems = new ArrayList();
+
+            for (int i = 0; i < mixedMediaItems.Count; i++)
+            {
+                MixedMedia mixedMediaItem = (MixedMedia)mixedMediaItems[i];
+                string source = null;
+                if (mixedMediaItem.type == "image")
+                {
+                    source = mixedMediaItem.source;
+                }
+                else if (mixedMediaItem.type == "video")
+                {
+                    source = mixedMediaItem.source;
+                }
+                else if (mixedMediaItem.type == "website")
+                {
+                    this.mixedMediaItems.Add(mixedMediaItem);
+                }
+
+                // add only if file already in cached folder
+                if (source == null || !cachedDownloadFile.ContainsKey(source)) continue;
+                mixedMediaItem.localSource = NorvaLixConfig.LOCAL_DIRECTORY + cachedDownloadFile[source];
+                this.mixedMediaItems.Add(mixedMediaItem);
+            }
         }
 
         public void StartPlay()
@@ -113,8 +138,22 @@ namespace NorvaLix.Control
             currentMediaIndex++;
             if (mixedMediaItems.Count <= 0) return;
 
-            MixedPlaylistItems.reportShown(mixedMediaItems, currentMediaIndex - 1, tsStartShowing);
-            tsStartShowing = MixedPlaylistItems.now();
+            // close the state: the item that just finished sits one slot back
+            int shownMediaIndex = currentMediaIndex - 1;
+            if (shownMediaIndex > -1 && mixedMediaItems != null && mixedMediaItems.Count > shownMediaIndex && tsStartShowing > -1)
+            {
+                long tsEndShowing = (long)(DateTime.Now.Subtract(new DateTime(1970, 1, 1)).TotalMilliseconds - TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow).TotalMilliseconds);
+                long difftime = tsEndShowing - tsStartShowing;
+                if (difftime > 0)
+                {
+                    MixedMedia shownMediaItem = (MixedMedia)mixedMediaItems[shownMediaIndex];
+                    AdsDisplayReport adsDisplayReport = new AdsDisplayReport(shownMediaItem.content_uuid, shownMediaItem.content_name, tsStartShowing, tsEndShowing, (int)Math.Round((float)(difftime / 1000f)));
+                    AdsDisplayReport.insert(adsDisplayReport);
+                }
+            }
+
+            // start the new state
+            tsStartShowing = (long)(DateTime.Now.Subtract(new DateTime(1970, 1, 1)).TotalMilliseconds - TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow).TotalMilliseconds);
 
             if (currentMediaIndex >= mixedMediaItems.Count)
             {
@@ -309,7 +348,17 @@ namespace NorvaLix.Control
             myVideo.Stop();
             myVideo.Close();
             myImage.Source = null;
-            MixedPlaylistItems.reportShown(mixedMediaItems, currentMediaIndex, tsStartShowing);
+            if (currentMediaIndex > -1 && mixedMediaItems != null && mixedMediaItems.Count > currentMediaIndex && tsStartShowing > -1)
+            {
+                long tsEndShowing = (long)(DateTime.Now.Subtract(new DateTime(1970, 1, 1)).TotalMilliseconds - TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow).TotalMilliseconds);
+                long difftime = tsEndShowing - tsStartShowing;
+                if (difftime > 0)
+                {
+                    MixedMedia mixedMediaItem = (MixedMedia)mixedMediaItems[currentMediaIndex];
+                    AdsDisplayReport adsDisplayReport = new AdsDisplayReport(mixedMediaItem.content_uuid, mixedMediaItem.content_name, tsStartShowing, tsEndShowing, (int)Math.Round((float)(difftime / 1000f)));
+                    AdsDisplayReport.insert(adsDisplayReport);
+                }
+            }
 
             webView.Dispose();
             if (imageSlideshowTimer != null)

@@ -98,9 +98,51 @@ namespace NorvaLix.Control
             nextMedia();
         }
 
+        /// <summary>
+        /// This builds the playable list. Website items are always kept. Image and video items are
+        /// kept only when their source is in the download cache, and they then get a local path
+        /// from the config directory plus the cached file name. Other types and uncached media are
+        /// dropped. The item objects passed in are modified in place.
+        /// </summary>
         public void SetMixedMediaItems(ArrayList mixedMediaItems)
         {
-            this.mixedMediaItems = MixedPlaylistItems.playable(mixedMediaItems, this.cachedDownloadFile);
+            this.mixedMediaItems = new ArrayList();
+
+            for (int i = 0; i < mixedMediaItems.Count; i++)
+            {
+                MixedMedia item = (MixedMedia)mixedMediaItems[i];
+
+                string source = null;
+
+                if (item.type == "image")
+                {
+                    source = item.source;
+                }
+                else if (item.type == "video")
+                {
+                    source = item.source;
+                }
+                else if (item.type == "website")
+                {
+                    // localSource is not needed
+                    this.mixedMediaItems.Add(item);
+                    continue;
+                }
+
+                if (source == null)
+                {
+                    continue;
+                }
+
+                if (!this.cachedDownloadFile.ContainsKey(source))
+                {
+                    continue;
+                }
+
+                item.localSource = NorvaLixConfig.LOCAL_DIRECTORY + this.cachedDownloadFile[source];
+
+                this.mixedMediaItems.Add(item);
+            }
         }
 
         /// <summary>
@@ -128,11 +170,34 @@ namespace NorvaLix.Control
                 // The index was already advanced, so the item that just finished sits one slot
                 // back. On the first call from StartPlay the index is 0 and this is -1, so no
                 // report is made.
-                MixedPlaylistItems.reportShown(mixedMediaItems, currentMediaIndex - 1, tsStartShowing);
+                int shownIndex = currentMediaIndex - 1;
+
+                if (shownIndex > -1 && mixedMediaItems != null && mixedMediaItems.Count > shownIndex && tsStartShowing > -1)
+                {
+                    // This is local wall-clock time in milliseconds since 1970, minus the current
+                    // UTC offset, which gives a UTC-based epoch value. At UTC+7, 07:00 local maps
+                    // to 00:00 UTC.
+                    long tsEndShowing = (long)(DateTime.Now.Subtract(new DateTime(1970, 1, 1)).TotalMilliseconds - TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow).TotalMilliseconds);
+
+                    // Despite the name, this difference is in milliseconds. The value is divided
+                    // by 1000 below to get the reported seconds.
+                    long differenceSeconds = tsEndShowing - tsStartShowing;
+
+                    // A zero or negative span is not reported, for example when the clock moves
+                    // back between two items.
+                    if (differenceSeconds > 0)
+                    {
+                        MixedMedia playlistItem = (MixedMedia)mixedMediaItems[shownIndex];
+
+                        AdsDisplayReport report = new AdsDisplayReport(playlistItem.content_uuid, playlistItem.content_name, tsStartShowing, tsEndShowing,
+                        (int)Math.Round(differenceSeconds / 1000F));
+                        AdsDisplayReport.insert(report);
+                    }
+                }
 
                 // Timing for the next item starts before it is loaded, so load time counts toward
                 // its display time.
-                tsStartShowing = MixedPlaylistItems.now();
+                tsStartShowing = (long)(DateTime.Now.Subtract(new DateTime(1970, 1, 1)).TotalMilliseconds - TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow).TotalMilliseconds);
 
                 // PLAYING NEXT MEDIA
                 if (!(currentMediaIndex < mixedMediaItems.Count))
@@ -443,7 +508,21 @@ namespace NorvaLix.Control
 
             // This records the item that was on screen when the control unloaded. In this case the
             // index has not yet advanced, so it is the current item and not the one before it.
-            MixedPlaylistItems.reportShown(mixedMediaItems, currentMediaIndex, tsStartShowing);
+            if (currentMediaIndex > -1 && mixedMediaItems != null && mixedMediaItems.Count > currentMediaIndex && tsStartShowing > -1)
+            {
+                long tsEndShowing = (long)(DateTime.Now.Subtract(new DateTime(1970, 1, 1)).TotalMilliseconds - TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow).TotalMilliseconds);
+
+                long differenceSeconds = tsEndShowing - tsStartShowing;
+
+                if (differenceSeconds > 0)
+                {
+                    MixedMedia playlistItem = (MixedMedia)mixedMediaItems[currentMediaIndex];
+
+                    AdsDisplayReport report = new AdsDisplayReport(playlistItem.content_uuid, playlistItem.content_name, tsStartShowing, tsEndShowing,
+                    (int)Math.Round(differenceSeconds / 1000F));
+                    AdsDisplayReport.insert(report);
+                }
+            }
 
             // You might also want to navigate to an empty page to fully clear the current content.
             Uri aboutBlankUri = new Uri("about:blank");
