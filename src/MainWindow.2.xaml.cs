@@ -15,6 +15,7 @@ using System.Windows.Input;
 using NorvaLix.Helpers;
 using NorvaLix.Models;
 using NorvaLix.Models.RESTResponse;
+using AudioSwitcher.AudioApi.CoreAudio;
 using System.Windows.Threading;
 using NorvaLix.Models.Binding;
 using System.Windows.Media.Effects;

@@ -22,10 +22,13 @@ using System.Windows.Media.Animation;
 using System.Media;
 
 using Microsoft.Win32;
+using WpfAnimatedGif;
 
 
 
 using QRCoder;
+using AudioSwitcher.AudioApi;
+using AudioSwitcher.AudioApi.CoreAudio;
 using System.Windows.Media.TextFormatting;
 using System.Windows.Media.Effects;
 using System.Net.NetworkInformation;
