@@ -303,7 +303,11 @@ namespace NorvaLix {
 				for (int i = 0; i < myGrid.Children.Count; i++)
 				{
 					// Only the blocks are placed by ratio; the network-status icon keeps its place.
-					if (!(myGrid.Children[i] is UserControl myUserControl)) continue;
+					var myUserControl = myGrid.Children[i] as UserControl;
+					if (myUserControl == null)
+					{
+						continue;
+					}
 					var myBlockDetail = (BlockDetail)myUserControl.GetValue(UserControl.TagProperty);
 
 					myUserControl.Margin = new Thickness(GetWidth_PixelFromRatio(myBlockDetail.Left), GetHeight_PixelFromRatio(myBlockDetail.Top), 0, 0);

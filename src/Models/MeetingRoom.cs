@@ -32,7 +32,13 @@ namespace NorvaLix.Models
                 MeetingRoom room = new MeetingRoom();
                 room.uuid = getString(jsonRoom, "uuid");
                 room.name = getString(jsonRoom, "name");
-                if (jsonRoom.ContainsKey("agendas") && jsonRoom["agendas"] is JsonArray jsonAgendas)
+                JsonArray jsonAgendas = null;
+                if (jsonRoom.ContainsKey("agendas"))
+                {
+                    jsonAgendas = jsonRoom["agendas"] as JsonArray;
+                }
+
+                if (jsonAgendas != null)
                 {
                     foreach (JsonValue jsonAgenda in jsonAgendas)
                     {

@@ -47,7 +47,7 @@ namespace NorvaLix.Models
             checkCampaignResp.campaignData = response.Content;
             if (response.Content != (lastCampaignData ?? NorvaLixConfig.CURRENT_CAMPAIGN_DATA))
             {
-                System.Console.WriteLine("CAMPAIGN DATA UPDATED");
+                Console.WriteLine("CAMPAIGN DATA UPDATED");
                 NorvaLixConfig.updateCampaignData(response.Content);
                 checkCampaignResp.isUpdated = true;
             }
@@ -104,8 +104,8 @@ namespace NorvaLix.Models
         }
 
         /// <summary>
-        /// A request identified as CoreModel identifies the screen: the saved access token and
-        /// device ID.
+        /// A POST request to the signage service that identifies this screen with the saved
+        /// access token and device ID, as CoreModel's requests identify it with its MAC address.
         /// </summary>
         private static RestRequest newServiceRequest(string resource)
         {
@@ -126,7 +126,11 @@ namespace NorvaLix.Models
             {
                 client = new RestClient(host);
             }
-            catch (Exception e) when (e is ArgumentException || e is UriFormatException)
+            catch (ArgumentException e)
+            {
+                return new RestResponse { ErrorMessage = e.Message };
+            }
+            catch (UriFormatException e)
             {
                 return new RestResponse { ErrorMessage = e.Message };
             }
@@ -153,14 +157,20 @@ namespace NorvaLix.Models
             }
 
             ServerError error = new ServerError();
-            if (result != null && result.ContainsKey("error") && result["error"] is JsonObject serverError)
+            JsonObject serverError = null;
+            if (result != null && result.ContainsKey("error"))
+            {
+                serverError = result["error"] as JsonObject;
+            }
+
+            if (serverError != null)
             {
                 error.code = (string)serverError["code"];
                 error.detail = (string)serverError["detail"];
                 return error;
             }
 
-            System.Console.WriteLine("SERVER CALL FAILED: " + response.ErrorMessage);
+            Console.WriteLine("SERVER CALL FAILED: " + response.ErrorMessage);
             error.code = "0001";
             error.detail = "Please check your network connection and try again!";
             return error;

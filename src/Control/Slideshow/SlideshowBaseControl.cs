@@ -144,7 +144,13 @@ namespace NorvaLix.Control.Slideshow
                     showSlide(bitmap);
                     return;
                 }
-                catch (Exception e) when (e is NotSupportedException || e is System.IO.IOException)
+                catch (NotSupportedException e)
+                {
+                    Console.WriteLine("SLIDESHOW CANNOT SHOW: " + slideFiles[currentIndex] + " " + e.Message);
+                    slideFiles.RemoveAt(currentIndex);
+                    currentIndex--;
+                }
+                catch (System.IO.IOException e)
                 {
                     Console.WriteLine("SLIDESHOW CANNOT SHOW: " + slideFiles[currentIndex] + " " + e.Message);
                     slideFiles.RemoveAt(currentIndex);
@@ -255,7 +261,8 @@ namespace NorvaLix.Control.Slideshow
         {
             foreach (Transform child in ((TransformGroup)slide.RenderTransform).Children)
             {
-                if (child is T found)
+                T found = child as T;
+                if (found != null)
                 {
                     return found;
                 }
