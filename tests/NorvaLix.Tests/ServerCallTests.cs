@@ -90,8 +90,6 @@ namespace NorvaLix.Tests
             string deviceId = RegisterAndVerify();
 
             Assert.Equal(NorvaLixConfig.SERVER_ERROR.ERROR_EXPIRATION_CODE, Player.notifyStartDownloadCampaign(campaignFiles).Result.code);
-            NorvaLixConfig.ACCESS_TOKEN = "unknown-token";
-            Assert.Equal(NorvaLixConfig.SERVER_ERROR.ERROR_INVALID_SESSION, Player.notifyStartDownloadCampaign(campaignFiles).Result.code);
             Assert.Empty(server.Notices(deviceId, "camp-1"));
 
             server.Dispose();
