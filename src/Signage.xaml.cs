@@ -37,6 +37,7 @@ namespace NorvaLix
         private System.Timers.Timer myTimer = null;
         private System.Timers.Timer idleToAnotherSoftwareTimer = null;
         private System.Timers.Timer adsReportTimer = null;
+        private System.Timers.Timer updateScheduleCampaignTimer = null;
         private System.Json.JsonObject myJsonObject;
         private System.Diagnostics.Process objAnotherSoftwareProcess = null;
         private System.Timers.Timer screenMonitoringTimer = null;
@@ -114,7 +115,7 @@ namespace NorvaLix
             {
                 //Check config box
                 this.currentCampaign = GetCurrentCampaign();
-                this.currentCampaignMain = myData["data"]["campaign"] as JsonObject;
+                this.currentCampaignMain = this.currentCampaign;
                 // Every backslash is removed, not only the escape backslashes, so config values
                 // that really contain a backslash lose it too.
                 string configObjectStr = myJsonObject["data"]["config"].ToString().Replace("\\", ""); ;
@@ -239,6 +240,8 @@ namespace NorvaLix
         private void startShow()
         {
             _checkStandbyDuration();
+            // Outside the active time the window has been replaced by StandbyWindow.
+            if (!IsVisible) return;
             this.secondStartStamp = DateTime.Now.Second;
             initMyGridSize();
             renderLayout();
@@ -255,9 +258,8 @@ namespace NorvaLix
                 adsReportTimer.Interval = 60000;
                 adsReportTimer.Enabled = true;
             }
-            // Hourly schedule check. No field holds this timer, so it is never disposed and keeps
-            // running while the window is alive.
-            System.Timers.Timer updateScheduleCampaignTimer = new System.Timers.Timer(3600000);
+            // Hourly schedule check, disposed when the window closes.
+            updateScheduleCampaignTimer = new System.Timers.Timer(3600000);
             updateScheduleCampaignTimer.Elapsed += new ElapsedEventHandler(checkScheduleCampaign);
             updateScheduleCampaignTimer.AutoReset = true;
             updateScheduleCampaignTimer.Enabled = true;
@@ -342,9 +344,9 @@ namespace NorvaLix
                 }
                 //Shutdown and restart
                 Console.WriteLine("SHUTDOWN TIME: " + NorvaLixConfig.player.shutdown_time);
-                // "-1" or an empty string turns the shutdown off. Any other value must be "H:mm";
-                // a non-numeric part makes int.Parse throw inside the timer callback.
-                if (NorvaLixConfig.player.shutdown_time != "-1" && NorvaLixConfig.player.shutdown_time != "")
+                // null, "-1" or an empty string turns the shutdown off. Any other value must be
+                // "H:mm"; a non-numeric part makes int.Parse throw inside the timer callback.
+                if (NorvaLixConfig.player.shutdown_time != null && NorvaLixConfig.player.shutdown_time != "-1" && NorvaLixConfig.player.shutdown_time != "")
                 {
                     string[] arrayTime = NorvaLixConfig.player.shutdown_time.Split(':');
                     if (arrayTime.Length == 2)
@@ -565,10 +567,12 @@ namespace NorvaLix
             }
 
             // The window is active when start <= now <= end, with both ends included. A range
-            // crossing midnight, such as start 22:00 and end 06:00, has no time inside it, so
-            // standby triggers all day.
-            if (System.DateTime.Compare(chkDateTime, startTime) < 0
-                        || System.DateTime.Compare(chkDateTime, endTime) > 0)
+            // crossing midnight, such as start 22:00 and end 06:00, is active after start or
+            // before end.
+            if (System.DateTime.Compare(startTime, endTime) > 0
+                        ? (System.DateTime.Compare(chkDateTime, startTime) < 0 && System.DateTime.Compare(chkDateTime, endTime) > 0)
+                        : (System.DateTime.Compare(chkDateTime, startTime) < 0
+                        || System.DateTime.Compare(chkDateTime, endTime) > 0))
             {
                 Application.Current.Dispatcher.Invoke(new Action(
                         () => {

@@ -242,6 +242,16 @@ namespace NorvaLix
                 myTimer.Dispose();
                 myTimer = null;
             }
+            if (adsReportTimer != null)
+            {
+                adsReportTimer.Dispose();
+                adsReportTimer = null;
+            }
+            if (updateScheduleCampaignTimer != null)
+            {
+                updateScheduleCampaignTimer.Dispose();
+                updateScheduleCampaignTimer = null;
+            }
             if (myMediaPlayer != null)
             {
                 myMediaPlayer.Stop();
@@ -621,9 +631,12 @@ namespace NorvaLix
                 );
             dictTypeOfRemoteFiles = popResult.dictTypeOfRemoteFiles;
             filesToDownload = popResult.filesToDownload;
-            // Dictionary.Add throws if the same campaign_uuid is added twice in one pass. That
-            // happens when one campaign is reached by two schedule entries or links.
-            dictCampaignFiles.Add(popResult.campaign_uuid, popResult.fileList);
+            // One campaign can be reached by two schedule entries or links in one pass: it is
+            // added once.
+            if (!dictCampaignFiles.ContainsKey(popResult.campaign_uuid))
+            {
+                dictCampaignFiles.Add(popResult.campaign_uuid, popResult.fileList);
+            }
         }
 
         /// <summary>

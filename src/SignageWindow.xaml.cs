@@ -193,8 +193,8 @@ namespace NorvaLix {
 			int which = NorvaLixConfig.player.screen_which - 1;
 
 			
-			// which screen
-			if (which > 0 || NorvaLixConfig.player.screen_mode != 1)
+			// which screen: screen_which 0 (which -1) is the primary screen, sized as any other
+			if (which >= -1 || NorvaLixConfig.player.screen_mode != 1)
 			{
 
 
@@ -321,6 +321,8 @@ namespace NorvaLix {
 		private void openHomeCampaign() {
 			currentCampaign = currentCampaignMain;
 			campaignStacks = new List<HistoryCampaign>();
+			this.currentIdleInteractiveDuration = 0;
+			this.currentIdleInteractiveAction = "home";
 			KeepDictCumulative();
 			initMyGridSize();
 			cumulativeSecond = 0;
@@ -540,6 +542,8 @@ namespace NorvaLix {
 					endFindLink = true;
 					this.campaignStacks = new List<HistoryCampaign>();
 					this.currentCampaign = currentCampaignMain;
+					this.currentIdleInteractiveDuration = 0;
+					this.currentIdleInteractiveAction = "home";
 				}
 				else {
 					for (int i = 0; i < currentCampaignMain["link_campaigns"].Count; i++)

@@ -274,8 +274,8 @@ namespace NorvaLix
                     {
                         // Here a landscape campaign sits in a taller window and is scaled by the
                         // window width. For example, width 1080 with a 1920x1080 ratio gives a
-                        // factor of 1 and a 1920x1080 grid.
-                        double currentDeviceDimension = rootWindow.Width / screenRatioHeight;
+                        // factor of 0.5625 and a 1080x607.5 grid.
+                        double currentDeviceDimension = rootWindow.Width / screenRatioWidth;
                         myGrid.Width = screenRatioWidth * currentDeviceDimension;
                         myGrid.Height = screenRatioHeight * currentDeviceDimension;
                     }

@@ -133,7 +133,8 @@ namespace NorvaLix
             String curTime = DateTime.Now.ToString("HH:mm");
             // Parsing only "HH:mm" gives today's date at that time, so it compares like-for-like
             // with the start and end values. Example: at 14:30 with start "9:00", end "17:00" the
-            // check passes. An end earlier than start (crossing midnight) never matches.
+            // check passes. An end earlier than start crosses midnight: after start or before end
+            // matches.
             DateTime curDateTime = DateTime.ParseExact(curTime, "HH:mm", System.Globalization.CultureInfo.CreateSpecificCulture("en-GB"));
 
             //start
@@ -163,7 +164,9 @@ namespace NorvaLix
                 _endTime = DateTime.ParseExact(enddate, "H:mm", System.Globalization.CultureInfo.CreateSpecificCulture("en-GB"));
             }
 
-            if (DateTime.Compare(curDateTime, _startTime) >= 0 && DateTime.Compare(curDateTime, _endTime) <= 0)
+            if (DateTime.Compare(_startTime, _endTime) > 0
+                ? (DateTime.Compare(curDateTime, _startTime) >= 0 || DateTime.Compare(curDateTime, _endTime) <= 0)
+                : (DateTime.Compare(curDateTime, _startTime) >= 0 && DateTime.Compare(curDateTime, _endTime) <= 0))
             {
                 // Window creation must happen on the UI thread; the timer event is not on it.
                 Application.Current.Dispatcher.Invoke(() =>
