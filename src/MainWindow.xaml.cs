@@ -96,9 +96,8 @@ namespace NorvaLix {
             myElement.DynamicQRContentEventHandler += MyUserControl_DynamicQRContentEventHandler;
             myElement.ExternalComponentInteractiveEventHandler += MyUserControl_ExternalComponentInteractiveEventHandler;
 
-            // Plain Add throws if this block ID is already in the dictionary, for example when the
-            // same block is built a second time; createWebURLElement checks for the key first.
-            dictDynamicQRTimelineOfBlock.Add(myBlockDetail.ID, (string)myData["url"]);
+            // Insert or overwrite: the same block is built again each time its layout comes round.
+            dictDynamicQRTimelineOfBlock[myBlockDetail.ID] = (string)myData["url"];
             myBlockDetail.IdleInteractiveDuration = idle_interactive_duration;
             myBlockDetail.IdleInteractiveAction = idle_interactive_action;
             myElement.SetValue(FrameworkContentElement.TagProperty, myBlockDetail);
@@ -240,10 +239,23 @@ namespace NorvaLix {
         UserControl createPDFElement(BlockDetail myBlockDetail, JsonObject myData, string link_campaign, string link_inside_layout_direction, int idle_interactive_duration, string idle_interactive_action, string software_path)
         {
             WebBrowserControl myElement = new WebBrowserControl();
-            // PDFs are shown from the local download cache; the src key must already be in
-            // cachedDownloadFile, or the indexer throws KeyNotFoundException.
-            string filename = NorvaLixConfig.LOCAL_DIRECTORY + this.cachedDownloadFile[(string)myData["src"]];
-            myElement.SetWebURL(filename);
+            // PDFs are shown from the local download cache. A missing PDF opens the main window
+            // to download it while online; offline the control is built without a page.
+            if (!this.cachedDownloadFile.ContainsKey((string)myData["src"]))
+            {
+                // GO HOME
+                if (NorvaLixConfig.IsConnectingToInternet())
+                {
+                    System.Console.WriteLine("OPEN MAIN WINDOWS AT createPDFElement");
+                    openMainWindow();
+                    return myElement;
+                }
+            }
+            else
+            {
+                string filename = NorvaLixConfig.LOCAL_DIRECTORY + this.cachedDownloadFile[(string)myData["src"]];
+                myElement.SetWebURL(filename);
+            }
             myBlockDetail.IdleInteractiveDuration = idle_interactive_duration;
             myBlockDetail.IdleInteractiveAction = idle_interactive_action;
             myElement.SetValue(FrameworkContentElement.TagProperty, myBlockDetail);
