@@ -149,8 +149,9 @@ namespace NorvaLix.Control {
                     {
 						SignageWindow cpw = (SignageWindow) Window.GetWindow(this);
 						// Until the control is in a window there is nothing to hand control back
-						// to, so the run just stops.
+						// to: the Loaded handler does it then.
 						if (cpw == null){
+							isWaitingToGetWindowForOpenMainWindow = true;
 							return;
 						}
 						cpw.openMainWindow();

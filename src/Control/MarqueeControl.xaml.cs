@@ -55,7 +55,7 @@ namespace NorvaLix.Control
                     tempMsg = tempMsg + "              " + this.myLabel.Text;
                 }
 
-                this.myLabel.Text = WebUtility.UrlDecode(tempMsg);
+                this.myLabel.Text = tempMsg;
 
                 this.SetSpeed(speed);
             }

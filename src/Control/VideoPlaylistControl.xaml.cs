@@ -126,8 +126,10 @@ namespace NorvaLix.Control
                 if (currentDataVideo == 0)
                 {
                     SignageWindow window = (SignageWindow)Window.GetWindow(this);
+                    // Not in a window yet: the Loaded handler opens the main window.
                     if (window == null)
                     {
+                        isWaitingToGetWindowForOpenMainWindow = true;
                         return;
                     }
                     window.openMainWindow();

@@ -98,9 +98,8 @@ namespace NorvaLix.Control.MeetingRoom
             subtitleFontSize = (baseFontSize - 3);
             agendaFontSize = baseFontSize;
 
-            // The threshold tests the configured fontSize, not the scaled size, so fontSize below
-            // 11 pins room labels at 6 whatever the width.
-            if ((fontSize - 5) < 6)
+            // The room labels never drop below 6: a scaled size below 11 pins them at 6.
+            if ((baseFontSize - 5) < 6)
             {
                 roomFontSize = 6;
             }
@@ -134,6 +133,8 @@ namespace NorvaLix.Control.MeetingRoom
                 Application.Current.Dispatcher.Invoke(new System.Action(() =>
                 {
                     filterAgendaAndShow();
+                    // The binding read the old list once; the new one is handed on.
+                    lvMeetingRoom.ItemsSource = MeetingRoomAgenda;
                 }));
             }
         }

@@ -74,9 +74,9 @@ namespace NorvaLix.Control.MeetingRoom
             subtitleFontSize = (baseFontSize - 1);
             agendaFontSize = (baseFontSize - 3);
 
-            // Tests the configured fontSize, not the scaled one; below 11 the room size stays at
-            // 6, otherwise it is base minus 5, which can be zero or negative on a narrow control.
-            if ((fontSize - 5) < 6)
+            // Tests the scaled size, as the single column control does: below 11 the room size
+            // stays at 6, otherwise it is base minus 5.
+            if ((baseFontSize - 5) < 6)
             {
                 roomFontSize = 6;
             }

@@ -107,6 +107,8 @@ namespace NorvaLix.Control.MeetingRoom
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                     filterAgendaAndShow();
+                    // The binding read the old list once; the new one is handed on.
+                    lvMeetingRoom.ItemsSource = MeetingRoomAgenda;
                 });
             }
         }
