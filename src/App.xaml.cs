@@ -18,6 +18,9 @@ namespace NorvaLix
         /// </summary>
         protected override void OnStartup(StartupEventArgs e)
         {
+            // Every WebView2 of the program plays media with sound without a user gesture, so
+            // videos and YouTube blocks start by themselves.
+            Environment.SetEnvironmentVariable("WEBVIEW2_ADDITIONAL_BROWSER_ARGUMENTS", "--autoplay-policy=no-user-gesture-required");
             if (Environment.Is64BitOperatingSystem && Environment.Is64BitProcess)
             {
                 if (

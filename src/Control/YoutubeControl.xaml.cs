@@ -28,11 +28,19 @@ namespace NorvaLix.Control
         }
 
         /// <summary>
-        /// Setting Source starts the WebView2 when it has not started yet; the video plays at once.
+        /// Opens the embed page once the WebView2 has started; the video plays at once and loops.
+        /// YouTube's player refuses a page opened without a Referer (its error 153), so the
+        /// signage service's host is sent as the Referer.
         /// </summary>
-        public void SetYoutubeID(string videoid)
+        public async void SetYoutubeID(string videoid)
         {
-            webView.Source = new Uri("https://www.youtube.com/embed/" + Uri.EscapeDataString(videoid) + "?autoplay=1");
+            string id = Uri.EscapeDataString(videoid);
+            await webView.EnsureCoreWebView2Async(null);
+            if (webView != null && webView.CoreWebView2 != null)
+            {
+                webView.CoreWebView2.NavigateWithWebResourceRequest(webView.CoreWebView2.Environment.CreateWebResourceRequest(
+                    "https://www.youtube.com/embed/" + id + "?autoplay=1&loop=1&playlist=" + id, "GET", null, "Referer: " + NorvaLixConfig.API_HOSTNAME));
+            }
         }
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)

@@ -28,12 +28,18 @@ namespace NorvaLix.Control
         }
 
         /// <summary>
-        /// Setting Source starts the WebView2 when it has not started yet; the playlist plays at
-        /// once.
+        /// Opens the embed page once the WebView2 has started; the playlist plays at once and
+        /// loops. YouTube's player refuses a page opened without a Referer (its error 153), so the
+        /// signage service's host is sent as the Referer.
         /// </summary>
-        public void SetYoutubePlayListID(string playlistid)
+        public async void SetYoutubePlayListID(string playlistid)
         {
-            webView.Source = new Uri("https://www.youtube.com/embed/videoseries?list=" + Uri.EscapeDataString(playlistid) + "&autoplay=1");
+            await webView.EnsureCoreWebView2Async(null);
+            if (webView != null && webView.CoreWebView2 != null)
+            {
+                webView.CoreWebView2.NavigateWithWebResourceRequest(webView.CoreWebView2.Environment.CreateWebResourceRequest(
+                    "https://www.youtube.com/embed/videoseries?list=" + Uri.EscapeDataString(playlistid) + "&autoplay=1&loop=1", "GET", null, "Referer: " + NorvaLixConfig.API_HOSTNAME));
+            }
         }
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
