@@ -250,10 +250,8 @@ namespace NorvaLix.Control
         {
             Console.WriteLine("PLAYING NEXT WEBSITE: " + mixedMediaItem.source);
             show(webView);
-            if (webView.CoreWebView2 != null)
-            {
-                webView.CoreWebView2.Navigate(new Uri(mixedMediaItem.source, UriKind.Absolute).AbsoluteUri);
-            }
+            // WebView2 opens its Source once it has started, however far it has got.
+            webView.Source = new Uri(mixedMediaItem.source, UriKind.Absolute);
 
             websiteTimer = new Timer(mixedMediaItem.website_time * 1000);
             websiteTimer.Elapsed += OnWebsiteEnd;
