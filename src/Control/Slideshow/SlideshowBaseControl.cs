@@ -156,6 +156,13 @@ namespace NorvaLix.Control.Slideshow
                     slideFiles.RemoveAt(currentIndex);
                     currentIndex--;
                 }
+                catch (FormatException e)
+                {
+                    // A damaged image file (FileFormatException).
+                    Console.WriteLine("SLIDESHOW CANNOT SHOW: " + slideFiles[currentIndex] + " " + e.Message);
+                    slideFiles.RemoveAt(currentIndex);
+                    currentIndex--;
+                }
             }
         }
 
