@@ -26,9 +26,9 @@ namespace NorvaLix.Control.WeatherForecast
     }
 
     /// <summary>
-    /// The weather block: when it is loaded it fetches today's weather and the daily forecast and
-    /// shows them (Today, and Days after today); a call that fails keeps what was shown. The four
-    /// shapes differ only in their layout.
+    /// The weather block: when it is loaded, and every 10 minutes while it stays loaded, it
+    /// fetches today's weather and the daily forecast and shows them (Today, and Days after
+    /// today); a call that fails keeps what was shown. The four shapes differ only in their layout.
     /// </summary>
     public class WeatherForecastControl : UserControl
     {
@@ -40,11 +40,39 @@ namespace NorvaLix.Control.WeatherForecast
 
         private Brush tempMaxBrush;
         private Brush tempMinBrush;
+        private System.Timers.Timer myTimer = null;
 
         public WeatherForecastControl()
         {
             this.PreviewMouseLeftButtonUp += (sender, args) => RaiseEvent(new RoutedEventArgs(ClickEvent));
-            this.Loaded += async (sender, args) => await showWeather();
+            this.Loaded += WeatherForecastControl_Loaded;
+            this.Unloaded += WeatherForecastControl_Unloaded;
+        }
+
+        private async void WeatherForecastControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            myTimer = new System.Timers.Timer();
+            myTimer.Elapsed += refreshWeather;
+            myTimer.Interval = 600000;
+            myTimer.Enabled = true;
+            await showWeather();
+        }
+
+        private void WeatherForecastControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            if (myTimer != null)
+            {
+                myTimer.Dispose();
+                myTimer = null;
+            }
+        }
+
+        /// <summary>
+        /// This runs on a timer thread, so the weather is fetched and shown through the Dispatcher.
+        /// </summary>
+        private void refreshWeather(object source, System.Timers.ElapsedEventArgs e)
+        {
+            this.Dispatcher.Invoke(() => showWeather());
         }
 
         public event RoutedEventHandler Click
