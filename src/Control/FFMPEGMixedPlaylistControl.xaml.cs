@@ -67,18 +67,22 @@ namespace NorvaLix.Control
         }
 
         /// <summary>
-        /// Runs every 500 ms on a timer thread. If a visible video is open but not playing, it
-        /// calls Play again so playback does not stall without reaching MediaEnded.
+        /// Runs every 500 ms on a timer thread and checks on the UI thread, through the Dispatcher:
+        /// if a visible video is open but not playing, it calls Play again so playback does not
+        /// stall without reaching MediaEnded.
         /// </summary>
         private void CheckVideoPlayingState_Elapsed(object sender, ElapsedEventArgs e)
         {
-            if (myVideo.Visibility == Visibility.Visible)
+            Dispatcher.Invoke(() =>
             {
-                if (!myVideo.IsPlaying && myVideo.IsOpen)
+                if (myVideo.Visibility == Visibility.Visible)
                 {
-                    myVideo.Play();
+                    if (!myVideo.IsPlaying && myVideo.IsOpen)
+                    {
+                        myVideo.Play();
+                    }
                 }
-            }
+            });
         }
 
         private void MyMediaElement_MediaFailed1(object sender, MediaFailedEventArgs e)
@@ -295,8 +299,11 @@ namespace NorvaLix.Control
                     ie.StackTrace.ToString();
                 }
                 e.StackTrace.ToString();
-                // An image that cannot be decoded is skipped at once instead of waiting for its
-                // slide time.
+                // An image that cannot be decoded is left out of the playlist, as its file is
+                // deleted, and skipped at once instead of waiting for its slide time.
+                mixedMediaItems.RemoveAt(currentMediaIndex);
+                currentMediaIndex--;
+                tsStartShowing = -1; // nothing was shown, so nothing is reported
                 nextMedia(); // lanjut
             }
         }
@@ -340,6 +347,15 @@ namespace NorvaLix.Control
                 e.StackTrace.ToString();
                 nextMedia(); // lanjut
             }
+            catch (UriFormatException e)
+            {
+                // An address that is not an absolute URI is left out of the playlist.
+                e.StackTrace.ToString();
+                mixedMediaItems.RemoveAt(currentMediaIndex);
+                currentMediaIndex--;
+                tsStartShowing = -1; // nothing was shown, so nothing is reported
+                nextMedia(); // lanjut
+            }
         }
 
         public void SetIsMuted(bool isMuted)
@@ -357,6 +373,7 @@ namespace NorvaLix.Control
                 // does nothing.
                 Dispatcher.Invoke(() =>
                 {
+                    if (imageSlideshowTimer == null) return;
                     imageSlideshowTimer.Stop();
                     imageSlideshowTimer = null;
                     nextMedia(); // lanjut
@@ -367,9 +384,11 @@ namespace NorvaLix.Control
         private void OnWebsiteEnd(object sender, ElapsedEventArgs e)
         {
             Console.WriteLine("ON WEBSITE END");
-            // Navigating to about:blank stops the page before the next item is shown.
+            // Navigating to about:blank stops the page before the next item is shown. Unload
+            // clears the field, so a callback queued before it does nothing.
             Dispatcher.Invoke(() =>
             {
+                if (websiteTimer == null) return;
                 myWebBrowser.Navigate("about:blank");
                 myWebBrowser.Visibility = Visibility.Collapsed;
                 nextMedia(); // lanjut

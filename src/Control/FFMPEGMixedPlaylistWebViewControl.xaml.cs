@@ -236,12 +236,16 @@ namespace NorvaLix.Control
             }
             catch (NotSupportedException)
             {
-                // An image that cannot be decoded is deleted at the next advance and skipped at
-                // once; the collection releases any handle still held on its file.
+                // An image that cannot be decoded is deleted at the next advance, left out of the
+                // playlist and skipped at once; the collection releases any handle still held on
+                // its file.
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
                 myImage.Source = null;
                 fileWillBeDeleted = mixedMediaItem.localSource;
+                mixedMediaItems.RemoveAt(currentMediaIndex);
+                currentMediaIndex--;
+                tsStartShowing = -1; // nothing was shown, so nothing is reported
                 nextMedia();
             }
         }
@@ -249,9 +253,19 @@ namespace NorvaLix.Control
         private void playWebsite(MixedMedia mixedMediaItem)
         {
             Console.WriteLine("PLAYING NEXT WEBSITE: " + mixedMediaItem.source);
+            Uri source;
+            if (!Uri.TryCreate(mixedMediaItem.source, UriKind.Absolute, out source))
+            {
+                // An address that is not an absolute URI is left out of the playlist.
+                mixedMediaItems.RemoveAt(currentMediaIndex);
+                currentMediaIndex--;
+                tsStartShowing = -1; // nothing was shown, so nothing is reported
+                nextMedia();
+                return;
+            }
             show(webView);
             // WebView2 opens its Source once it has started, however far it has got.
-            webView.Source = new Uri(mixedMediaItem.source, UriKind.Absolute);
+            webView.Source = source;
 
             websiteTimer = new Timer(mixedMediaItem.website_time * 1000);
             websiteTimer.Elapsed += OnWebsiteEnd;

@@ -50,8 +50,8 @@ namespace NorvaLix.Control {
         long tsStartShowing = -1;
 
         /// <summary>
-        /// Runs on a thread-pool thread every 500 ms and calls Play whenever the media is open but
-        /// paused or stopped, to keep the video running.
+        /// Runs on a thread-pool thread every 500 ms and, on the UI thread, calls Play whenever the
+        /// media is open but paused or stopped, to keep the video running.
         /// </summary>
         System.Timers.Timer checkVideoPlayingState;
 
@@ -73,11 +73,13 @@ namespace NorvaLix.Control {
         }
 
         private void CheckVideoPlayingState_Elapsed(object sender, ElapsedEventArgs e) {
-            if (!myMediaElement.IsPlaying && myMediaElement.IsOpen)  {
-                myMediaElement.Play();
-            } else {
-                // DO NOTHING
-            }
+            Dispatcher.Invoke(() => {
+                if (!myMediaElement.IsPlaying && myMediaElement.IsOpen)  {
+                    myMediaElement.Play();
+                } else {
+                    // DO NOTHING
+                }
+            });
         }
 
         private void MyMediaElement_MediaReady(object sender, EventArgs e) {

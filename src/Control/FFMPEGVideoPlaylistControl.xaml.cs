@@ -63,19 +63,21 @@ namespace NorvaLix.Control {
 
         /// <summary>
         /// Only acts while media is open, so it never starts anything between Stop and the next
-        /// Open.
+        /// Open. The element is read on the UI thread, through the Dispatcher.
         /// </summary>
         private void CheckVideoPlayingState_Elapsed(object sender, ElapsedEventArgs e)
         {
-            if (!myMediaElement.IsPlaying && myMediaElement.IsOpen)
+            Dispatcher.Invoke(() =>
             {
-                myMediaElement.Play();
-            }
+                if (!myMediaElement.IsPlaying && myMediaElement.IsOpen)
+                {
+                    myMediaElement.Play();
+                }
+            });
         }
 
         /// <summary>
-        /// The flag is never set in this class, so this handler only calls openMainWindow if the
-        /// flag is changed elsewhere.
+        /// The flag is set when the first video is not cached before the control is in a window.
         /// </summary>
         private void VideoPlaylistControl_Loaded(object sender, RoutedEventArgs e)
         {
@@ -189,14 +191,15 @@ namespace NorvaLix.Control {
         }
 
         /// <summary>
-        /// Wired to the player's failure event. The failing path is marked for deletion and
-        /// playback moves on, so a broken file is skipped for the rest of this loop and deleted on
-        /// the next run.
+        /// Wired to the player's failure event. The failing path is marked for deletion and left
+        /// out of the playlist as an uncached one is, and playback moves on, so a broken file is
+        /// deleted on the next run and not played again.
         /// </summary>
         private void MyMediaElement_MediaFailed1(object sender, MediaFailedEventArgs e)
         {
             Console.WriteLine("DEBUG -> MEDIA FAILED " + dataVideo[currentDataVideo] + " BECAUSE: " + e.ErrorException.Message);
             fileWillBeDeleted = dataVideo[currentDataVideo];
+            dataVideo[currentDataVideo] = null;
             nextVideo();
         }
 
@@ -207,6 +210,7 @@ namespace NorvaLix.Control {
         {
             Console.WriteLine("DEBUG -> MEDIA FAILED " + dataVideo[currentDataVideo] + " BECAUSE: " + e.ErrorException.Message);
             fileWillBeDeleted = dataVideo[currentDataVideo];
+            dataVideo[currentDataVideo] = null;
             nextVideo();
         }
 

@@ -261,8 +261,8 @@ namespace NorvaLix.Control
 
         /// <summary>
         /// Shows an image for image_slide_time seconds through a one-shot timer. A
-        /// NotSupportedException, such as an undecodable file, marks the file for deletion and
-        /// moves on.
+        /// NotSupportedException, such as an undecodable file, marks the file for deletion, leaves
+        /// the item out of the playlist and moves on.
         /// </summary>
         void playImage(MixedMedia mixedMediaItem)
         {
@@ -319,6 +319,9 @@ namespace NorvaLix.Control
                     e2.StackTrace.ToString();
                 }
                 e.StackTrace.ToString();
+                mixedMediaItems.RemoveAt(currentMediaIndex);
+                currentMediaIndex--;
+                tsStartShowing = -1; // nothing was shown, so nothing is reported
                 // next media pls
                 nextMedia();
             }
@@ -327,8 +330,8 @@ namespace NorvaLix.Control
         }
 
         /// <summary>
-        /// Shows a URL for website_time seconds. The source is used as it is, with no cache lookup,
-        /// and it must be an absolute URI.
+        /// Shows a URL for website_time seconds. The source is used as it is, with no cache lookup;
+        /// one that is not an absolute URI is left out of the playlist.
         /// </summary>
         void playWebsite(MixedMedia mixedMediaItem)
         {
@@ -379,6 +382,15 @@ namespace NorvaLix.Control
                 // next media pls
                 nextMedia();
             }
+            catch (UriFormatException e)
+            {
+                // An address that is not an absolute URI is left out of the playlist.
+                e.StackTrace.ToString();
+                mixedMediaItems.RemoveAt(currentMediaIndex);
+                currentMediaIndex--;
+                tsStartShowing = -1; // nothing was shown, so nothing is reported
+                nextMedia();
+            }
 
             
         }
@@ -392,8 +404,10 @@ namespace NorvaLix.Control
         {
             Console.WriteLine("ON SLIDESHOW END");
             // Invoke blocks the timer thread until the next item has started on the UI thread.
+            // Unload clears the field, so a callback queued before it does nothing.
             this.Dispatcher.Invoke(() =>
             {
+                if (imageSlideshowTimer == null) return;
                 imageSlideshowTimer.Stop();
                 imageSlideshowTimer = null;
                 nextMedia();
@@ -405,6 +419,7 @@ namespace NorvaLix.Control
             Console.WriteLine("ON WEBSITE END");
             this.Dispatcher.Invoke(() =>
             {
+                if (websiteTimer == null) return;
                 myWebBrowser.Navigate("about:blank");
                 myWebBrowser.Visibility = Visibility.Hidden;
                 nextMedia();

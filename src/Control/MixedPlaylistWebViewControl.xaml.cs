@@ -322,8 +322,8 @@ namespace NorvaLix.Control
             catch (NotSupportedException ex)
             {
                 // Forcing a collection lets any stale bitmap release its file handle before the
-                // file is marked for deletion. The handler then moves straight on to the next
-                // item.
+                // file is marked for deletion. The item is left out of the playlist and the
+                // handler moves straight on to the next item.
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
                 myImage.Source = null;
@@ -337,6 +337,9 @@ namespace NorvaLix.Control
                     ie.StackTrace.ToString();
                 }
                 ex.StackTrace.ToString();
+                this.mixedMediaItems.RemoveAt(currentMediaIndex);
+                currentMediaIndex--;
+                tsStartShowing = -1; // nothing was shown, so nothing is reported
                 nextMedia();
             }
         }
@@ -398,6 +401,15 @@ namespace NorvaLix.Control
                 ex.StackTrace.ToString();
                 nextMedia();
             }
+            catch (UriFormatException ex)
+            {
+                // An address that is not an absolute URI is left out of the playlist.
+                ex.StackTrace.ToString();
+                this.mixedMediaItems.RemoveAt(currentMediaIndex);
+                currentMediaIndex--;
+                tsStartShowing = -1; // nothing was shown, so nothing is reported
+                nextMedia();
+            }
         }
 
         public void SetIsMuted(bool isMuted)
@@ -409,9 +421,11 @@ namespace NorvaLix.Control
         {
             Console.WriteLine("ON SLIDESHOW END");
             // Timers.Timer raises Elapsed on a thread-pool thread. Invoke marshals the call to the
-            // UI thread because nextMedia touches WPF elements.
+            // UI thread because nextMedia touches WPF elements. Unload clears the field, so a
+            // callback queued before it does nothing.
             this.Dispatcher.Invoke(() =>
             {
+                if (imageSlideshowTimer == null) return;
                 imageSlideshowTimer.Stop();
                 imageSlideshowTimer = null;
                 nextMedia();
@@ -426,6 +440,7 @@ namespace NorvaLix.Control
             // item.
             this.Dispatcher.Invoke(() =>
             {
+                if (websiteTimer == null) return;
                 Uri url = new Uri("about:blank", UriKind.Absolute);
                 if ((webView != null) && (webView.CoreWebView2 != null))
                 {

@@ -148,8 +148,8 @@ namespace NorvaLix.Control
         }
 
         /// <summary>
-        /// The failing file is marked for deletion and playback advances, so the error does not
-        /// stop the loop.
+        /// The failing file is marked for deletion and left out of the playlist as an uncached one
+        /// is, and playback advances, so the error does not stop the loop.
         /// </summary>
         private void MyMediaElement_MediaFailed(object sender, ExceptionRoutedEventArgs e)
         {
@@ -157,6 +157,7 @@ namespace NorvaLix.Control
             Console.WriteLine("DEBUG -> Sender: " + me.Source.ToString());
             Console.WriteLine("DEBUG -> MEDIA FAILED " + dataVideo[currentDataVideo] + " BECAUSE1: " + e.ErrorException.Message);
             fileWillBeDeleted = dataVideo[currentDataVideo];
+            dataVideo[currentDataVideo] = null;
             nextVideo();
         }
 
