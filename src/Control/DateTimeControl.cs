@@ -24,6 +24,7 @@ namespace NorvaLix.Control
         ScaleFontInsideBorderBehavior scaleFontBehavior;
 
         private bool isViewLoaded = false;
+        private System.Timers.Timer myTimer = null;
 
         public DateTimeControl()
         {
@@ -38,12 +39,12 @@ namespace NorvaLix.Control
         }
 
         /// <summary>
-        /// Shows the time at once, then refreshes once a second. The Timer is not kept in a field.
+        /// Shows the time at once, then refreshes once a second while the control is loaded.
         /// </summary>
         public void BeginDateTime()
         {
             DisplayDateTimeOnLabel();
-            System.Timers.Timer myTimer = new System.Timers.Timer();
+            myTimer = new System.Timers.Timer();
             //Assign to have a Elapsed event execute DisplayDateTime method
             myTimer.Elapsed += DisplayDateTime;
 
@@ -195,7 +196,18 @@ namespace NorvaLix.Control
                 isViewLoaded = true;
                 DisplayDateTimeOnLabel();
             }
+            if (myTimer != null)
+                myTimer.Start();
 
+        }
+
+        /// <summary>
+        /// The timer stops while the control is out of the tree; Loaded starts it again.
+        /// </summary>
+        private void UserControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            if (myTimer != null)
+                myTimer.Stop();
         }
     }
 }

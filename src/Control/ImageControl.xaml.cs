@@ -20,6 +20,7 @@ namespace NorvaLix.Control
         private JsonObject mMetadata;
         private string filePath = null;
         private bool isFileCorrupted = false;
+        private bool isUnloaded = false;
         long tsStartShowing = -1;
 
         public ImageControl()
@@ -83,12 +84,13 @@ namespace NorvaLix.Control
             Storyboard.SetTarget(sb, myImageControl);
             Storyboard.SetTargetProperty(sb, new PropertyPath(OpacityProperty));
             // Each pass fades from 1 to 0 over one second, then starts a new storyboard, so
-            // blinking repeats until the control goes away.
+            // blinking repeats until the control is unloaded.
             sb.Completed += (object e, EventArgs s) =>
             {
                 myImageControl.Opacity = 1.0;
 
-                this.RunAnimationBlink();
+                if (!isUnloaded)
+                    this.RunAnimationBlink();
             };
 
             sb.Begin();
@@ -258,6 +260,7 @@ namespace NorvaLix.Control
         /// </summary>
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
+            isUnloaded = true;
             myImageControl.Source = null;
 
             // A report needs the flag set to 1, metadata given through setMetadata, and a positive

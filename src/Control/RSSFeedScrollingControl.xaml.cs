@@ -23,6 +23,7 @@ namespace NorvaLix.Control
         DoubleAnimation myDoubleAnimation;
 
         int secondTime = 0;
+        string speed;
         System.Timers.Timer myTimer = null;
 
         public RSSFeedScrollingControl()
@@ -43,7 +44,7 @@ namespace NorvaLix.Control
         /// </summary>
         public void SetSpeed(string speed)
         {
-            
+            this.speed = speed;
             // User controll size
             myLabel.Measure(new Size(Double.PositiveInfinity, Double.PositiveInfinity));
             Size desiredSize = myLabel.DesiredSize;
@@ -101,7 +102,8 @@ namespace NorvaLix.Control
 
         /// <summary>
         /// Joins all feed titles into one line with separators. The label is updated only when the
-        /// text changes, which avoids needless layout passes.
+        /// text changes, which avoids needless layout passes; a running marquee is then measured
+        /// and started again for the new text.
         /// </summary>
         void getFeed(Object source, System.Timers.ElapsedEventArgs e)
         {
@@ -120,7 +122,15 @@ namespace NorvaLix.Control
                 this.currentContent = newContent;
                 // This runs on a timer thread, so the label must be updated through the
                 // Dispatcher.
-                this.Dispatcher.Invoke(() => myLabel.Text = newContent);
+                this.Dispatcher.Invoke(() =>
+                {
+                    myLabel.Text = newContent;
+                    if (myDoubleAnimation != null)
+                    {
+                        SetSpeed(speed);
+                        BeginMarquee(this.Width);
+                    }
+                });
             }
             
         }

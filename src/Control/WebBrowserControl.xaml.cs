@@ -243,7 +243,7 @@ namespace NorvaLix.Control
                 myTimer.Dispose();
                 myTimer = null;
             }
-            myWebBrowser.NavigateToString("about:blank");
+            myWebBrowser.Navigate("about:blank");
             myWebBrowser.Dispose();
         }
 

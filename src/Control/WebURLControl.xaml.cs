@@ -150,7 +150,7 @@ namespace NorvaLix.Control
                 myTimer.Dispose();
                 myTimer = null;
             }
-            webView.NavigateToString("about:blank");
+            webView.Source = new Uri("about:blank");
             webView.Dispose();
         }
     }
