@@ -10,6 +10,7 @@ using System.Deployment.Application;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Windows.Media.Imaging;
 
 namespace NorvaLix.Helpers
@@ -27,6 +28,9 @@ namespace NorvaLix.Helpers
         /// default device is not picked up.
         /// </summary>
         public static CoreAudioDevice defaultPlaybackDevice;
+
+        [DllImport("gdi32.dll")]
+        static extern bool DeleteObject(IntPtr hObject);
         /// <summary>
         /// Reads SerialNumber from Win32_SystemEnclosure, not from a processor class.
         /// </summary>
@@ -509,8 +513,10 @@ namespace NorvaLix.Helpers
                 {
                     screenGraphics.CopyFromScreen(new System.Drawing.Point(0, 0), System.Drawing.Point.Empty, screenBitmap.Size);
                     // The BitmapSource is created inside the using blocks because the GDI bitmap
-                    // is disposed when they end.
-                    screenSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(screenBitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                    // is disposed when they end; it holds a copy, so the HBITMAP is deleted.
+                    IntPtr screenHBitmap = screenBitmap.GetHbitmap();
+                    screenSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(screenHBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                    DeleteObject(screenHBitmap);
                 }
             }
 
@@ -521,7 +527,7 @@ namespace NorvaLix.Helpers
             encoder.Frames.Add(BitmapFrame.Create(screenSource));
             // 100 is the top of the encoder's quality range.
             encoder.QualityLevel = 100;
-            using (FileStream stream = File.OpenWrite(screenshotPath))
+            using (FileStream stream = File.Create(screenshotPath))
             {
                 encoder.Save(stream);
             }

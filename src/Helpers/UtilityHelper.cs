@@ -41,7 +41,7 @@ namespace NorvaLix.Helpers
             double dblSByte = bytes;
             // Divides by 1024 while a larger unit exists. Example: 1536 gives 1.5 KB, and 1048576
             // gives 1 MB. Beyond TB the value stays in TB, and negative numbers stay in B.
-            for (i = 0; i < Suffix.Length && bytes >= 1024; i++, bytes /= 1024)
+            for (i = 0; i < Suffix.Length - 1 && bytes >= 1024; i++, bytes /= 1024)
             {
                 dblSByte = bytes / 1024.0;
             }

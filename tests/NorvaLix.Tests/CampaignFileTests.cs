@@ -105,6 +105,13 @@ namespace NorvaLix.Tests
         }
 
         [Fact]
+        public void DownloadSizesAreShownInTheLargestUnitUpToTerabytes()
+        {
+            Assert.Equal("1.5 KB", UtilityHelper.FormatBytes(1536));
+            Assert.Equal("1024 TB", UtilityHelper.FormatBytes(1L << 50));
+        }
+
+        [Fact]
         public void DownloadStatusLogCountsTotalAndDownloadedFiles()
         {
             // The layout with both audios and audio_src counts only the audios.
