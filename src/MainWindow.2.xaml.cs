@@ -105,9 +105,9 @@ namespace NorvaLix
                 myKey.Close();
 
                 //WE CHANGE THE REGISTRY OF INTERNET EXPLORER TO PROCESS HTML5 IN A COMPATIBLE MODE.
+                // The key is made when a fresh profile has none yet.
                 RegistryKey BROWSER_EMULATION_KEY =
-                        Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION",
-                            true);
+                        Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION");
 
                 // An existing emulation value is left untouched. 11000 is written only when the
                 // executable has no entry yet.
@@ -234,7 +234,7 @@ namespace NorvaLix
                 }
                 else
                 {
-                    MessageBoxResult rsltMessageBox = MessageBox.Show(deviceRegistrationResp.error.detail + "\nDo you want to retry?", "Warning!", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    MessageBoxResult rsltMessageBox = MessageBox.Show(deviceRegistrationResp.error.detail + "\nDo you want to retry?", "Warning!", MessageBoxButton.OKCancel, MessageBoxImage.Exclamation);
                     switch (rsltMessageBox)
                     {
                         case MessageBoxResult.OK:

@@ -283,9 +283,8 @@ namespace NorvaLix {
                 myElement.SetFontFamily((string)myData["font"]);
             }
 
-            // bgalpha arrives as a string and is parsed with the current culture, so a value like
-            // "0.5" depends on the machine's decimal separator.
-            myElement.SetAlpha(double.Parse((string)myData["bgalpha"]));
+            // bgalpha arrives as a string with a dot, such as "0.5", whatever the machine's culture.
+            myElement.SetAlpha(double.Parse((string)myData["bgalpha"], System.Globalization.CultureInfo.InvariantCulture));
             myElement.SetAlignment((string)myData["alignment"]);
             myElement.BeginTextMessageAnimation((string)myData["animation"]);
             myBlockDetail.IdleInteractiveDuration = idle_interactive_duration;
@@ -338,7 +337,7 @@ namespace NorvaLix {
             }
 
 
-            myElement.SetAlpha(double.Parse((string)myData["bgalpha"]));
+            myElement.SetAlpha(double.Parse((string)myData["bgalpha"], System.Globalization.CultureInfo.InvariantCulture));
             myElement.SetAlignment((string)myData["alignment"]);
 
             if(myData.ContainsKey("underline"))

@@ -54,6 +54,7 @@ namespace NorvaLix
 
         private long lastInteractiveTimestamp;
         private int secondStartStamp = -1;
+        private int minuteCheckStamp = -1;
         private Dictionary<string, int> dictCumulativeLayout = new Dictionary<string, int>();
         private Dictionary<string, int> dictCurrentCumulativeOfBlock = new Dictionary<string, int>();
         private Dictionary<string, int> dictCurrentTimelineOfBlock = new Dictionary<string, int>();
@@ -65,6 +66,7 @@ namespace NorvaLix
         private string currentIdleInteractiveAction = "home";
         private JsonObject playerConfigObject = new JsonObject();
         private bool isRetryingDownload = false;
+        private int failedAttemptsOfFile = 0;
 
         //Download queue.
         List<string> filesToDownload;
@@ -243,6 +245,7 @@ namespace NorvaLix
             // Outside the active time the window has been replaced by StandbyWindow.
             if (!IsVisible) return;
             this.secondStartStamp = DateTime.Now.Second;
+            this.minuteCheckStamp = DateTime.Now.Minute;
             initMyGridSize();
             renderLayout();
             // System.Timers.Timer fires on a thread-pool thread, so DoNorvalix runs off the UI
@@ -323,9 +326,10 @@ namespace NorvaLix
             {
                 Task.Run(() => GetCampaignEveryMinute());
             }
-            // Once-a-minute block, pinned to second zero. If the timer drifts past a zero second,
-            // that minute's campaign check, shutdown, restart and audio checks are all skipped.
-            if (DateTime.Now.Second == 0) {
+            // Once-a-minute block, run on the first tick of each new minute (second zero, or the
+            // next second when the timer drifts past it).
+            if (DateTime.Now.Minute != minuteCheckStamp) {
+                minuteCheckStamp = DateTime.Now.Minute;
                 JsonObject newCurrentCampaign = GetCurrentCampaign();
                 // The campaigns are compared by their serialized JSON text, so any difference in
                 // content or key order counts as a new campaign.
@@ -400,8 +404,9 @@ namespace NorvaLix
                                     () =>
                                     {
                                         // The existing player is stopped and closed before being
-                                        // reused, so only one inserted audio plays at a time and
-                                        // the MediaEnded handler is attached only once.
+                                        // reused, so only one inserted audio plays at a time, and
+                                        // its one end handler goes back to the layout's audio,
+                                        // whichever audio made the player.
                                         if (myMediaPlayer != null)
                                         {
                                             myMediaPlayer.Stop();
@@ -410,8 +415,10 @@ namespace NorvaLix
                                         if (myMediaPlayer == null)
                                         {
                                             myMediaPlayer = new MediaPlayer();
-                                            myMediaPlayer.MediaEnded += LayoutAudio_MediaEnded;
                                         }
+                                        myMediaPlayer.MediaEnded -= MyMediaPlayer_MediaEnded;
+                                        myMediaPlayer.MediaEnded -= LayoutAudio_MediaEnded;
+                                        myMediaPlayer.MediaEnded += LayoutAudio_MediaEnded;
                                         String audioFileName = NorvaLixConfig.LOCAL_DIRECTORY + this.cachedDownloadFile[remoteURL];
                                         myMediaPlayer.Open(new Uri(audioFileName, UriKind.Absolute));
                                         myMediaPlayer.Play();
@@ -522,8 +529,8 @@ namespace NorvaLix
                 }
             }
             // A policy other than "all" or "specific" leaves schedule null, and no standby
-            // happens.
-            if(schedule == null || playerConfigObject["standby_duration"][schedule] == null)
+            // happens; so does a missing standby_duration or a day it has no entry for.
+            if(schedule == null || !playerConfigObject.ContainsKey("standby_duration") || playerConfigObject["standby_duration"] == null || !playerConfigObject["standby_duration"].ContainsKey(schedule) || playerConfigObject["standby_duration"][schedule] == null)
             {
                 return;
             }

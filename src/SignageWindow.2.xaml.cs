@@ -488,10 +488,9 @@ namespace NorvaLix
             }
             myAnalogClockControl.SetBackgroundColor((string)((System.Json.JsonValue)myData)["bgcolor"]);
             myAnalogClockControl.SetValue(TagProperty, (NorvaLix.Models.BlockDetail)myBlockDetail);
-            // Center alignment is used here, unlike the other blocks. The margin therefore shifts
-            // the clock from the centre of its container rather than fixing its top-left corner.
-            myAnalogClockControl.HorizontalAlignment = HorizontalAlignment.Center;
-            myAnalogClockControl.VerticalAlignment = VerticalAlignment.Center;
+            // As every block, the margin fixes the clock's top-left corner.
+            myAnalogClockControl.HorizontalAlignment = HorizontalAlignment.Left;
+            myAnalogClockControl.VerticalAlignment = VerticalAlignment.Top;
             myAnalogClockControl.Margin = new Thickness(GetWidth_PixelFromRatio(myBlockDetail.Left), GetHeight_PixelFromRatio(myBlockDetail.Top), 0, 0);
             myAnalogClockControl.Width = GetWidth_PixelFromRatio(myBlockDetail.Width);
             myAnalogClockControl.Height = GetHeight_PixelFromRatio(myBlockDetail.Height);

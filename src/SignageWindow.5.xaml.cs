@@ -747,8 +747,9 @@ namespace NorvaLix
             // This must use the same path as the download target built in downloadNextFile, or the
             // file will not be found for deletion or renaming.
             string downloadingFile = NorvaLixConfig.LOCAL_DIRECTORY + Path.GetFileName(filesToDownload[tmpPosition]);
-            // On failure or cancel, the partial file is deleted and the position is moved back.
-            // The same file is then requested again, with no limit on retries.
+            // On failure or cancel, the partial file is deleted and the position is moved back, so
+            // the same file is tried again, up to three tries in all; then the pass goes on with the
+            // next file, and the failed one, not cached, is tried again by the next pass.
             if (e.Cancelled || e.Error != null)
             {
                 System.Console.WriteLine("DOWNLOAD FAILED");
@@ -767,11 +768,20 @@ namespace NorvaLix
                 }
 
 
-                currentPositionFileDownloading--;
+                failedAttemptsOfFile++;
+                if (failedAttemptsOfFile < 3)
+                {
+                    currentPositionFileDownloading--;
+                }
+                else
+                {
+                    failedAttemptsOfFile = 0;
+                }
                 downloadNextFile();
             }
             else
             {
+                failedAttemptsOfFile = 0;
                 // download finished
                 string localCacheFilename = UtilityHelper.RandomString(15) + Path.GetExtension(filesToDownload[tmpPosition]);
                 // check if file exists in local

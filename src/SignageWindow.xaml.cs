@@ -362,7 +362,7 @@ namespace NorvaLix {
 				}
 			}else {
 				if (NorvaLixConfig.player.lock_screen_app == 0) {
-					var result = MessageBox.Show("Exit an application", "Do you want to close this application?", MessageBoxButton.YesNo, MessageBoxImage.Warning);
+					var result = MessageBox.Show("Do you want to close this application?", "Exit an application", MessageBoxButton.YesNo, MessageBoxImage.Warning);
 					if (result == MessageBoxResult.Yes) {
 						Application.Current.Shutdown();
 					}

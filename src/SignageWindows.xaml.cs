@@ -372,6 +372,8 @@ namespace NorvaLix
                         isFoundWeb = true;
                     }
                     myGrid.Children.Remove(element);
+                    // The next child has moved into this index.
+                    childrenIndex--;
                 }
                 // Clear removes anything the loop left, including the status icon, which is not a
                 // UserControl.
@@ -578,10 +580,12 @@ namespace NorvaLix
                 if (myMediaPlayer == null)
                 {
                     myMediaPlayer = new System.Windows.Media.MediaPlayer();
-                    // The handler is attached only when the player is created. Each time a track
-                    // ends, playAudioLayout runs again to start the next one.
-                    myMediaPlayer.MediaEnded += LayoutAudio_MediaEnded;
                 }
+                // Only this end handler stays on the shared player, whichever branch made it. Each
+                // time a track ends, playAudioLayout runs again to start the next one.
+                myMediaPlayer.MediaEnded -= MyMediaPlayer_MediaEnded;
+                myMediaPlayer.MediaEnded -= LayoutAudio_MediaEnded;
+                myMediaPlayer.MediaEnded += LayoutAudio_MediaEnded;
                 myMediaPlayer.Open(new Uri(localAudioPath, UriKind.Absolute));
                 myMediaPlayer.Play();
             }
@@ -593,6 +597,8 @@ namespace NorvaLix
                     myMediaPlayer = new System.Windows.Media.MediaPlayer();
                 }
                 myMediaPlayer.Open(new Uri(localAudioPath, UriKind.Absolute));
+                myMediaPlayer.MediaEnded -= LayoutAudio_MediaEnded;
+                myMediaPlayer.MediaEnded -= MyMediaPlayer_MediaEnded;
                 myMediaPlayer.MediaEnded += MyMediaPlayer_MediaEnded;
                 myMediaPlayer.Play();
             }

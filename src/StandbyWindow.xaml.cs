@@ -191,7 +191,7 @@ namespace NorvaLix
             // requires the passcode.
             if (NorvaLixConfig.player.lock_screen_app == 0)
             {
-                MessageBoxResult result = MessageBox.Show("Exit an application", "Do you want to close this application?", MessageBoxButton.YesNo, MessageBoxImage.Warning);
+                MessageBoxResult result = MessageBox.Show("Do you want to close this application?", "Exit an application", MessageBoxButton.YesNo, MessageBoxImage.Warning);
                 if (result == MessageBoxResult.Yes)
                 {
                     Application.Current.Shutdown();
