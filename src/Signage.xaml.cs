@@ -320,7 +320,7 @@ namespace NorvaLix
         {
             cumulativeSecond++;
             // Runs once a minute, on the wall-clock second at which startShow ran, so the minute
-            // poll is offset from the second-zero checks below. Example: if the show started at
+            // poll is offset from the once-a-minute checks below. Example: if the show started at
             // 10:15:37, the poll fires at :37 of every minute.
             if(DateTime.Now.Second == secondStartStamp)// Fix bug loosing segment when each layout refresh
             {
@@ -357,8 +357,8 @@ namespace NorvaLix
                     {
                         int hour = int.Parse(arrayTime[0]);
                         int minute = int.Parse(arrayTime[1]);
-                        // The match is by hour and minute only, and the block runs only at second
-                        // zero, so it fires at most once per matching minute.
+                        // The match is by hour and minute only, and the block runs once a minute,
+                        // so it fires at most once per matching minute.
                         if (DateTime.Now.Hour == hour && DateTime.Now.Minute ==  minute)
                         {
                             System.Diagnostics.Process.Start("Shutdown", "-t 0 -s -f");
@@ -587,7 +587,7 @@ namespace NorvaLix
                             GC.Collect();
                             GC.WaitForPendingFinalizers();
                             // Replaces this window with StandbyWindow. This runs from startShow
-                            // and from the second-zero check.
+                            // and from the once-a-minute check.
                             var win = (Window)new StandbyWindow();
                             win.Show();
                             //Close current window.
@@ -634,8 +634,8 @@ namespace NorvaLix
             }
         }
         /// <summary>
-        /// Restarts playback from the first layout at second zero and resizes the grid before
-        /// rendering.
+        /// Restarts playback from the first layout in the once-a-minute check and resizes the grid
+        /// before rendering.
         /// </summary>
         private void RefreshCampaign()
         {

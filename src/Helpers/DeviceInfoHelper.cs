@@ -31,6 +31,7 @@ namespace NorvaLix.Helpers
 
         [DllImport("gdi32.dll")]
         static extern bool DeleteObject(IntPtr hObject);
+
         /// <summary>
         /// Reads SerialNumber from Win32_SystemEnclosure, not from a processor class.
         /// </summary>
