@@ -23,7 +23,7 @@ using NorvaLix.Models.Binding;
 namespace NorvaLix
 {
     /// <summary>
-    /// Interaction logic for SignageWindow.xaml
+    /// The signage window's components, image and QR code blocks, cache check and background downloads.
     /// </summary>
     public partial class SignageWindow : Window
     {

@@ -23,7 +23,7 @@ using System.Media;
 namespace NorvaLix
 {
     /// <summary>
-    /// Interaction logic for SignageWindow.xaml
+    /// The signage window's video program block.
     /// </summary>
     public partial class SignageWindow : Window
     {

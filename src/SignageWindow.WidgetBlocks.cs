@@ -4,7 +4,7 @@ using System.Windows.Controls;
 namespace NorvaLix
 {
     /// <summary>
-    /// Interaction logic for SignageWindow.xaml
+    /// The signage window's meeting room, building directory, weather, slideshow, clock, live-stream and YouTube blocks.
     /// </summary>
     public partial class SignageWindow : Window
     {

@@ -19,7 +19,7 @@ using Timer = System.Timers.Timer;
 
 namespace NorvaLix {
 	/// <summary>
-	/// Interaction logic for SignageWindow.xaml
+	/// The signage window's block dispatch, screen placement and block links.
 	/// </summary>
 	public partial class SignageWindow: Window {
 

@@ -25,7 +25,7 @@ using Microsoft.Win32;
 namespace NorvaLix
 {
     /// <summary>
-    /// Interaction logic for SignageWindows.xaml
+    /// The signage window's schedule, layout and block timelines, and layout audio.
     /// </summary>
     public partial class SignageWindow : Window
     {

@@ -22,7 +22,7 @@ using System.Windows.Input;
 namespace NorvaLix
 {
     /// <summary>
-    /// Interaction logic for Signage.xaml
+    /// The signage window: its fields, constructor, once-a-second tick and standby check. It has no XAML.
     /// </summary>
     public partial class SignageWindow : Window
     {
