@@ -111,7 +111,7 @@ namespace NorvaLix
 
                 // An existing emulation value is left untouched. 11000 is written only when the
                 // executable has no entry yet.
-                dynamic value = BROWSER_EMULATION_KEY.GetValue("NorvaLix.exe");
+                var value = BROWSER_EMULATION_KEY.GetValue("NorvaLix.exe");
                 if (value == null)
                 {
                     BROWSER_EMULATION_KEY.SetValue("NorvaLix.exe", 11000, RegistryValueKind.DWord);
@@ -646,7 +646,7 @@ namespace NorvaLix
                     downloadTimeoutCheckTimer = new System.Timers.Timer();
                     // This runs on a thread-pool thread every second. The CancelAsync call is
                     // marshalled to the dispatcher, while the byte counters are read directly.
-                    ElapsedEventHandler handler = (IChannelSender, AccessKeyEventArgs) =>
+                    ElapsedEventHandler handler = (s, ev) =>
                     {
 
                         // The tick compares against the last observed byte count. Any change

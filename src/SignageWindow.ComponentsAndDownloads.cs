@@ -152,14 +152,12 @@ namespace NorvaLix
                     result.Click += new RoutedEventHandler(RunLinkAnotherSoftware);
                 }
             }
-            dynamic tag = myBlockDetail;
-            result.Tag = tag;
+            result.Tag = myBlockDetail;
             result.HorizontalAlignment = HorizontalAlignment.Left;
             result.VerticalAlignment = VerticalAlignment.Top;
             // Block position and size are stored as ratios and turned into pixels of the current
             // window size. For example, a Left of 0.5 places the block at half the window width.
-            dynamic margin = new Thickness(GetWidth_PixelFromRatio(myBlockDetail.Left), GetHeight_PixelFromRatio(myBlockDetail.Top), 0, 0);
-            result.Margin = margin;
+            result.Margin = new Thickness(GetWidth_PixelFromRatio(myBlockDetail.Left), GetHeight_PixelFromRatio(myBlockDetail.Top), 0, 0);
             result.Width = GetWidth_PixelFromRatio(myBlockDetail.Width);
             result.Height = GetHeight_PixelFromRatio(myBlockDetail.Height);            
             return result;
@@ -198,12 +196,10 @@ namespace NorvaLix
                     result.Click += new RoutedEventHandler(RunLinkAnotherSoftware);
                 }
             }
-            dynamic tag = myBlockDetail;
-            result.Tag = tag;
+            result.Tag = myBlockDetail;
             result.HorizontalAlignment = HorizontalAlignment.Left;
             result.VerticalAlignment = VerticalAlignment.Top;
-            dynamic margin = new Thickness(GetWidth_PixelFromRatio(myBlockDetail.Left), GetHeight_PixelFromRatio(myBlockDetail.Top), 0, 0);
-            result.Margin = margin;
+            result.Margin = new Thickness(GetWidth_PixelFromRatio(myBlockDetail.Left), GetHeight_PixelFromRatio(myBlockDetail.Top), 0, 0);
             result.Width = GetWidth_PixelFromRatio(myBlockDetail.Width);
             result.Height = GetHeight_PixelFromRatio(myBlockDetail.Height);
             return result;

@@ -231,8 +231,7 @@ namespace NorvaLix
                     // layout ratios. Width and height are scaled the same way.
                     mixedPlaylistElement.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
                     mixedPlaylistElement.VerticalAlignment = System.Windows.VerticalAlignment.Top;
-                    Thickness m1 = new Thickness(this.GetWidth_PixelFromRatio((myBlockDetail.Left)), this.GetHeight_PixelFromRatio((myBlockDetail.Top)), 0, 0);
-                    mixedPlaylistElement.Margin = m1;
+                    mixedPlaylistElement.Margin = new Thickness(this.GetWidth_PixelFromRatio(myBlockDetail.Left), this.GetHeight_PixelFromRatio(myBlockDetail.Top), 0, 0);
                     mixedPlaylistElement.Width = GetWidth_PixelFromRatio(myBlockDetail.Width);
                     mixedPlaylistElement.Height = GetHeight_PixelFromRatio(myBlockDetail.Height);
 
@@ -415,8 +414,7 @@ namespace NorvaLix
                     mixedPlaylistElement.SetValue(FFMPEGMixedPlaylistControl.TagProperty, myBlockDetail);
                     mixedPlaylistElement.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
                     mixedPlaylistElement.VerticalAlignment = System.Windows.VerticalAlignment.Top;
-                    Thickness m1 = new Thickness(this.GetWidth_PixelFromRatio((myBlockDetail.Left)), this.GetHeight_PixelFromRatio((myBlockDetail.Top)), 0, 0);
-                    mixedPlaylistElement.Margin = m1;
+                    mixedPlaylistElement.Margin = new Thickness(this.GetWidth_PixelFromRatio(myBlockDetail.Left), this.GetHeight_PixelFromRatio(myBlockDetail.Top), 0, 0);
                     mixedPlaylistElement.Width = GetWidth_PixelFromRatio(myBlockDetail.Width);
                     mixedPlaylistElement.Height = GetHeight_PixelFromRatio(myBlockDetail.Height);
 
@@ -601,8 +599,7 @@ namespace NorvaLix
                     mixedPlaylistElement.SetValue(MixedPlaylistWebViewControl.TagProperty, myBlockDetail);
                     mixedPlaylistElement.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
                     mixedPlaylistElement.VerticalAlignment = System.Windows.VerticalAlignment.Top;
-                    Thickness m1 = new Thickness(this.GetWidth_PixelFromRatio((myBlockDetail.Left)), this.GetHeight_PixelFromRatio((myBlockDetail.Top)), 0, 0);
-                    mixedPlaylistElement.Margin = m1;
+                    mixedPlaylistElement.Margin = new Thickness(this.GetWidth_PixelFromRatio(myBlockDetail.Left), this.GetHeight_PixelFromRatio(myBlockDetail.Top), 0, 0);
                     mixedPlaylistElement.Width = GetWidth_PixelFromRatio(myBlockDetail.Width);
                     mixedPlaylistElement.Height = GetHeight_PixelFromRatio(myBlockDetail.Height);
 
@@ -784,8 +781,7 @@ namespace NorvaLix
                     mixedPlaylistElement.SetValue(MixedPlaylistControl.TagProperty, myBlockDetail);
                     mixedPlaylistElement.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
                     mixedPlaylistElement.VerticalAlignment = System.Windows.VerticalAlignment.Top;
-                    Thickness m1 = new Thickness(this.GetWidth_PixelFromRatio((myBlockDetail.Left)), this.GetHeight_PixelFromRatio((myBlockDetail.Top)), 0, 0);
-                    mixedPlaylistElement.Margin = m1;
+                    mixedPlaylistElement.Margin = new Thickness(this.GetWidth_PixelFromRatio(myBlockDetail.Left), this.GetHeight_PixelFromRatio(myBlockDetail.Top), 0, 0);
                     mixedPlaylistElement.Width = GetWidth_PixelFromRatio(myBlockDetail.Width);
                     mixedPlaylistElement.Height = GetHeight_PixelFromRatio(myBlockDetail.Height);
 
@@ -840,8 +836,7 @@ namespace NorvaLix
             dateTimeElement.SetValue(DateTimeControl.TagProperty, myBlockDetail);
             dateTimeElement.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
             dateTimeElement.VerticalAlignment = System.Windows.VerticalAlignment.Top;
-            Thickness m1 = new Thickness(this.GetWidth_PixelFromRatio((myBlockDetail.Left)), this.GetHeight_PixelFromRatio((myBlockDetail.Top)), 0, 0);
-            dateTimeElement.Margin = m1;
+            dateTimeElement.Margin = new Thickness(this.GetWidth_PixelFromRatio(myBlockDetail.Left), this.GetHeight_PixelFromRatio(myBlockDetail.Top), 0, 0);
             dateTimeElement.Width = GetWidth_PixelFromRatio(myBlockDetail.Width);
             dateTimeElement.Height = GetHeight_PixelFromRatio(myBlockDetail.Height);
 

@@ -234,26 +234,26 @@ namespace NorvaLix {
 
 					var dev = new DEVMODE();
 					dev.dmSize = (short)Marshal.SizeOf(typeof(DEVMODE));
-					EnumDisplaySettings(currentScreen.DeviceName, -1, ref dev);
+					EnumDisplaySettings(currentScreen.DeviceName, ENUM_CURRENT_SETTINGS, ref dev);
 
 					this.WindowState = WindowState.Normal;
 
 					
 					if (NorvaLixConfig.player.screen_mode == 1)
 					{
-						this.Left = dev.dmPositionX / ((float)(scaling / 100f));
-						this.Top = dev.dmPositionY / ((float)(scaling / 100f));
-						this.Width = dev.dmPelsWidth / ((float)(scaling / 100f));
-						this.Height = dev.dmPelsHeight / ((float)(scaling / 100f));
+						this.Left = dev.dmPositionX / (scaling / 100f);
+						this.Top = dev.dmPositionY / (scaling / 100f);
+						this.Width = dev.dmPelsWidth / (scaling / 100f);
+						this.Height = dev.dmPelsHeight / (scaling / 100f);
 						this.WindowState = WindowState.Maximized;
 					}
 					else {
 
-						this.Left = (dev.dmPositionX + NorvaLixConfig.player.screen_position_left) / ((float)(scaling / 100f));
-						this.Top = (dev.dmPositionY + NorvaLixConfig.player.screen_position_top) / ((float)(scaling / 100f));
+						this.Left = (dev.dmPositionX + NorvaLixConfig.player.screen_position_left) / (scaling / 100f);
+						this.Top = (dev.dmPositionY + NorvaLixConfig.player.screen_position_top) / (scaling / 100f);
 
-						this.Width = (NorvaLixConfig.player.screen_size_width) / ((float)(scaling / 100f));
-						this.Height = (NorvaLixConfig.player.screen_size_height) / ((float)(scaling / 100f));
+						this.Width = (NorvaLixConfig.player.screen_size_width) / (scaling / 100f);
+						this.Height = (NorvaLixConfig.player.screen_size_height) / (scaling / 100f);
 						this.WindowState = WindowState.Normal;
 
 					}

@@ -183,7 +183,7 @@ namespace NorvaLix {
             }
             else
             {
-                myElement.SetWebURL((string)url);
+                myElement.SetWebURL(url);
 
             }
             myElement.DynamicQRContentEventHandler += MyUserControl_DynamicQRContentEventHandler;

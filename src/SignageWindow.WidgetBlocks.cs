@@ -27,43 +27,43 @@ namespace NorvaLix
             int current_date = 0;
             int one_agenda_per_room = 1;
 
-            if (((System.Json.JsonValue)myData).ContainsKey("title_color"))
+            if (myData.ContainsKey("title_color"))
             {
-                title_color = (string)((System.Json.JsonValue)myData)["title_color"];
+                title_color = (string)myData["title_color"];
             }
-            if (((System.Json.JsonValue)myData).ContainsKey("subtitle_color"))
+            if (myData.ContainsKey("subtitle_color"))
             {
-                subtitle_color = (string)((System.Json.JsonValue)myData)["subtitle_color"];
+                subtitle_color = (string)myData["subtitle_color"];
             }
-            if (((System.Json.JsonValue)myData).ContainsKey("datetime_color"))
+            if (myData.ContainsKey("datetime_color"))
             {
-                datetime_color = (string)((System.Json.JsonValue)myData)["datetime_color"];
+                datetime_color = (string)myData["datetime_color"];
             }
-            if (((System.Json.JsonValue)myData).ContainsKey("name_color"))
+            if (myData.ContainsKey("name_color"))
             {
-                name_color = (string)((System.Json.JsonValue)myData)["name_color"];
+                name_color = (string)myData["name_color"];
             }
-            if (((System.Json.JsonValue)myData).ContainsKey("name_bg_color"))
+            if (myData.ContainsKey("name_bg_color"))
             {
-                name_bg_color = (string)((System.Json.JsonValue)myData)["name_bg_color"];
+                name_bg_color = (string)myData["name_bg_color"];
             }
-            if (((System.Json.JsonValue)myData).ContainsKey("divider_color"))
+            if (myData.ContainsKey("divider_color"))
             {
-                divider_color = (string)((System.Json.JsonValue)myData)["divider_color"];
+                divider_color = (string)myData["divider_color"];
             }
-            if (((System.Json.JsonValue)myData).ContainsKey("current_date"))
+            if (myData.ContainsKey("current_date"))
             {
-                current_date = (int)((System.Json.JsonValue)myData)["current_date"];
+                current_date = (int)myData["current_date"];
             }
-            if (((System.Json.JsonValue)myData).ContainsKey("one_agenda_per_room"))
+            if (myData.ContainsKey("one_agenda_per_room"))
             {
-                one_agenda_per_room = (int)((System.Json.JsonValue)myData)["one_agenda_per_room"];
+                one_agenda_per_room = (int)myData["one_agenda_per_room"];
             }
             // A missing "layout" key falls back to the multi-column layout, not to the
             // single-column value set above.
-            if (((System.Json.JsonValue)myData).ContainsKey("layout"))
+            if (myData.ContainsKey("layout"))
             {
-                myLayout = (string)((System.Json.JsonValue)myData)["layout"];
+                myLayout = (string)myData["layout"];
             }
             else
             {
@@ -83,23 +83,23 @@ namespace NorvaLix
                 // bgcolor, transparent, fontsize, font and rooms are read without a ContainsKey
                 // check, so every meeting-room block must carry them. The int cast on fontsize
                 // needs a numeric value.
-                myMeetingRoomMultipleColumnControl.SetBackgroundColor((string)((System.Json.JsonValue)myData)["bgcolor"], (string)((System.Json.JsonValue)myData)["transparent"]);
-                myMeetingRoomMultipleColumnControl.setFontSize((int)((System.Json.JsonValue)myData)["fontsize"]);
+                myMeetingRoomMultipleColumnControl.SetBackgroundColor((string)myData["bgcolor"], (string)myData["transparent"]);
+                myMeetingRoomMultipleColumnControl.setFontSize((int)myData["fontsize"]);
                 myMeetingRoomMultipleColumnControl.SetColor(title_color, subtitle_color, datetime_color, name_color, name_bg_color, divider_color);
                 myMeetingRoomMultipleColumnControl.layout = myLayout;
                 // fontObject is optional. When present, it is passed alongside the font name, and
                 // otherwise only the font name is used.
-                if (((System.Json.JsonValue)myData).ContainsKey("fontObject"))
+                if (myData.ContainsKey("fontObject"))
                 {
-                    myMeetingRoomMultipleColumnControl.SetFontFamily((string)((System.Json.JsonValue)myData)["font"], ((System.Json.JsonValue)myData)["fontObject"] as System.Json.JsonObject);
+                    myMeetingRoomMultipleColumnControl.SetFontFamily((string)myData["font"], myData["fontObject"] as System.Json.JsonObject);
                 }
                 else
                 {
-                    myMeetingRoomMultipleColumnControl.SetFontFamily((string)((System.Json.JsonValue)myData)["font"]);
+                    myMeetingRoomMultipleColumnControl.SetFontFamily((string)myData["font"]);
                 }
                 // The rooms value must be a JSON array, or the cast fails. current_date and
                 // one_agenda_per_room default to 0 and 1 when absent.
-                myMeetingRoomMultipleColumnControl.setRooms((System.Json.JsonArray)((System.Json.JsonValue)myData)["rooms"], current_date, one_agenda_per_room);
+                myMeetingRoomMultipleColumnControl.setRooms((System.Json.JsonArray)myData["rooms"], current_date, one_agenda_per_room);
                 // Only one click action is attached, in this order: campaign link, then in-layout
                 // direction, then external program. A non-empty campaign wins even if a direction
                 // or program path is also set.
@@ -120,7 +120,7 @@ namespace NorvaLix
                 }
                 // The BlockDetail is stored in Tag so the click handlers can read the link,
                 // direction or program path set just above.
-                myMeetingRoomMultipleColumnControl.SetValue(TagProperty, (NorvaLix.Models.BlockDetail)myBlockDetail);
+                myMeetingRoomMultipleColumnControl.SetValue(TagProperty, myBlockDetail);
                 myMeetingRoomMultipleColumnControl.HorizontalAlignment = HorizontalAlignment.Left;
                 myMeetingRoomMultipleColumnControl.VerticalAlignment = VerticalAlignment.Top;
                 // Left and Top alignment make the margin act as the block's top-left corner,
@@ -134,19 +134,19 @@ namespace NorvaLix
             else if (myLayout == Models.MeetingRoom.LAYOUT_SINGLE_AGENDA)
             {
                 Control.MeetingRoom.MeetingRoomSingleAgendaControl myMeetingRoomMultipleAgendaControl = new Control.MeetingRoom.MeetingRoomSingleAgendaControl();
-                myMeetingRoomMultipleAgendaControl.SetBackgroundColor((string)((System.Json.JsonValue)myData)["bgcolor"], (string)((System.Json.JsonValue)myData)["transparent"]);
-                myMeetingRoomMultipleAgendaControl.setFontSize((int)((System.Json.JsonValue)myData)["fontsize"]);
+                myMeetingRoomMultipleAgendaControl.SetBackgroundColor((string)myData["bgcolor"], (string)myData["transparent"]);
+                myMeetingRoomMultipleAgendaControl.setFontSize((int)myData["fontsize"]);
                 myMeetingRoomMultipleAgendaControl.SetColor(title_color, subtitle_color, datetime_color, name_color, name_bg_color, divider_color);
                 myMeetingRoomMultipleAgendaControl.layout = myLayout;
-                if (((System.Json.JsonValue)myData).ContainsKey("fontObject"))
+                if (myData.ContainsKey("fontObject"))
                 {
-                    myMeetingRoomMultipleAgendaControl.SetFontFamily((string)((System.Json.JsonValue)myData)["font"], ((System.Json.JsonValue)myData)["fontObject"] as System.Json.JsonObject);
+                    myMeetingRoomMultipleAgendaControl.SetFontFamily((string)myData["font"], myData["fontObject"] as System.Json.JsonObject);
                 }
                 else
                 {
-                    myMeetingRoomMultipleAgendaControl.SetFontFamily((string)((System.Json.JsonValue)myData)["font"]);
+                    myMeetingRoomMultipleAgendaControl.SetFontFamily((string)myData["font"]);
                 }
-                myMeetingRoomMultipleAgendaControl.setRooms((System.Json.JsonArray)((System.Json.JsonValue)myData)["rooms"], current_date, one_agenda_per_room);
+                myMeetingRoomMultipleAgendaControl.setRooms((System.Json.JsonArray)myData["rooms"], current_date, one_agenda_per_room);
                 if (link_campaign != "" && link_campaign != null)
                 {
                     myBlockDetail.LinkCampaignID = link_campaign;
@@ -162,7 +162,7 @@ namespace NorvaLix
                     myBlockDetail.SoftwarePath = software_path;
                     myMeetingRoomMultipleAgendaControl.Click += RunLinkAnotherSoftware;
                 }
-                myMeetingRoomMultipleAgendaControl.SetValue(TagProperty, (NorvaLix.Models.BlockDetail)myBlockDetail);
+                myMeetingRoomMultipleAgendaControl.SetValue(TagProperty, myBlockDetail);
                 myMeetingRoomMultipleAgendaControl.HorizontalAlignment = HorizontalAlignment.Left;
                 myMeetingRoomMultipleAgendaControl.VerticalAlignment = VerticalAlignment.Top;
                 myMeetingRoomMultipleAgendaControl.Margin = new Thickness(GetWidth_PixelFromRatio(myBlockDetail.Left), GetHeight_PixelFromRatio(myBlockDetail.Top), 0, 0);
@@ -173,19 +173,19 @@ namespace NorvaLix
             else if (myLayout == Models.MeetingRoom.LAYOUT_SINGLE_COLUMN)
             {
                 Control.MeetingRoom.MeetingRoomSingleColumnControl myMeetingRoomSingleColumnControl = new Control.MeetingRoom.MeetingRoomSingleColumnControl();
-                myMeetingRoomSingleColumnControl.SetBackgroundColor((string)((System.Json.JsonValue)myData)["bgcolor"], (string)((System.Json.JsonValue)myData)["transparent"]);
-                myMeetingRoomSingleColumnControl.setFontSize((int)((System.Json.JsonValue)myData)["fontsize"]);
+                myMeetingRoomSingleColumnControl.SetBackgroundColor((string)myData["bgcolor"], (string)myData["transparent"]);
+                myMeetingRoomSingleColumnControl.setFontSize((int)myData["fontsize"]);
                 myMeetingRoomSingleColumnControl.SetColor(title_color, subtitle_color, datetime_color, name_color, name_bg_color, divider_color);
                 myMeetingRoomSingleColumnControl.layout = myLayout;
-                if (((System.Json.JsonValue)myData).ContainsKey("fontObject"))
+                if (myData.ContainsKey("fontObject"))
                 {
-                    myMeetingRoomSingleColumnControl.SetFontFamily((string)((System.Json.JsonValue)myData)["font"], ((System.Json.JsonValue)myData)["fontObject"] as System.Json.JsonObject);
+                    myMeetingRoomSingleColumnControl.SetFontFamily((string)myData["font"], myData["fontObject"] as System.Json.JsonObject);
                 }
                 else
                 {
-                    myMeetingRoomSingleColumnControl.SetFontFamily((string)((System.Json.JsonValue)myData)["font"]);
+                    myMeetingRoomSingleColumnControl.SetFontFamily((string)myData["font"]);
                 }
-                myMeetingRoomSingleColumnControl.setRooms((System.Json.JsonArray)((System.Json.JsonValue)myData)["rooms"], current_date, one_agenda_per_room);
+                myMeetingRoomSingleColumnControl.setRooms((System.Json.JsonArray)myData["rooms"], current_date, one_agenda_per_room);
                 if (link_campaign != "" && link_campaign != null)
                 {
                     myBlockDetail.LinkCampaignID = link_campaign;
@@ -201,7 +201,7 @@ namespace NorvaLix
                     myBlockDetail.SoftwarePath = software_path;
                     myMeetingRoomSingleColumnControl.Click += RunLinkAnotherSoftware;
                 }
-                myMeetingRoomSingleColumnControl.SetValue(TagProperty, (NorvaLix.Models.BlockDetail)myBlockDetail);
+                myMeetingRoomSingleColumnControl.SetValue(TagProperty, myBlockDetail);
                 myMeetingRoomSingleColumnControl.HorizontalAlignment = HorizontalAlignment.Left;
                 myMeetingRoomSingleColumnControl.VerticalAlignment = VerticalAlignment.Top;
                 myMeetingRoomSingleColumnControl.Margin = new Thickness(GetWidth_PixelFromRatio(myBlockDetail.Left), GetHeight_PixelFromRatio(myBlockDetail.Top), 0, 0);
@@ -220,39 +220,39 @@ namespace NorvaLix
         private UserControl createBuildingDirectoryElement(NorvaLix.Models.BlockDetail myBlockDetail, System.Json.JsonObject myData, string link_campaign, string link_inside_layout_direction, int idle_interactive_duration, string idle_interactive_action, string software_path)
         {
             Control.BuildingDirectoyControl myBuildingDirectoryControl = new Control.BuildingDirectoyControl();
-            myBuildingDirectoryControl.SetBackgroundColor((string)((System.Json.JsonValue)myData)["bgcolor"], (string)((System.Json.JsonValue)myData)["transparent"]);
+            myBuildingDirectoryControl.SetBackgroundColor((string)myData["bgcolor"], (string)myData["transparent"]);
             string title_color = "000000";
             string subtitle_color = "000000";
             string floor_color = "000000";
             string divider_color = "333333";
-            if (((System.Json.JsonValue)myData).ContainsKey("title_color"))
+            if (myData.ContainsKey("title_color"))
             {
-                title_color = (string)((System.Json.JsonValue)myData)["title_color"];
+                title_color = (string)myData["title_color"];
             }
-            if (((System.Json.JsonValue)myData).ContainsKey("subtitle_color"))
+            if (myData.ContainsKey("subtitle_color"))
             {
-                subtitle_color = (string)((System.Json.JsonValue)myData)["subtitle_color"];
+                subtitle_color = (string)myData["subtitle_color"];
             }
-            if (((System.Json.JsonValue)myData).ContainsKey("floor_color"))
+            if (myData.ContainsKey("floor_color"))
             {
-                floor_color = (string)((System.Json.JsonValue)myData)["floor_color"];
+                floor_color = (string)myData["floor_color"];
             }
-            if (((System.Json.JsonValue)myData).ContainsKey("divider_color"))
+            if (myData.ContainsKey("divider_color"))
             {
-                divider_color = (string)((System.Json.JsonValue)myData)["divider_color"];
+                divider_color = (string)myData["divider_color"];
             }
-            myBuildingDirectoryControl.setFontSize((int)((System.Json.JsonValue)myData)["fontsize"]);
+            myBuildingDirectoryControl.setFontSize((int)myData["fontsize"]);
             myBuildingDirectoryControl.SetColor(title_color, subtitle_color, floor_color, divider_color);
-            if (((System.Json.JsonValue)myData).ContainsKey("fontObject"))
+            if (myData.ContainsKey("fontObject"))
             {
-                myBuildingDirectoryControl.SetFontFamily((string)((System.Json.JsonValue)myData)["font"], ((System.Json.JsonValue)myData)["fontObject"] as System.Json.JsonObject);
+                myBuildingDirectoryControl.SetFontFamily((string)myData["font"], myData["fontObject"] as System.Json.JsonObject);
             }
             else
             {
-                myBuildingDirectoryControl.SetFontFamily((string)((System.Json.JsonValue)myData)["font"]);
+                myBuildingDirectoryControl.SetFontFamily((string)myData["font"]);
             }
             // directories must be a JSON array, or the cast fails.
-            myBuildingDirectoryControl.setDirectories((System.Json.JsonArray)((System.Json.JsonValue)myData)["directories"]);
+            myBuildingDirectoryControl.setDirectories((System.Json.JsonArray)myData["directories"]);
             myBlockDetail.IdleInteractiveDuration = idle_interactive_duration;
             myBlockDetail.IdleInteractiveAction = idle_interactive_action;
             if (link_campaign != "" && link_campaign != null)
@@ -270,7 +270,7 @@ namespace NorvaLix
                 myBlockDetail.SoftwarePath = software_path;
                 myBuildingDirectoryControl.Click += RunLinkAnotherSoftware;
             }
-            myBuildingDirectoryControl.SetValue(TagProperty, (NorvaLix.Models.BlockDetail)myBlockDetail);
+            myBuildingDirectoryControl.SetValue(TagProperty, myBlockDetail);
             myBuildingDirectoryControl.HorizontalAlignment = HorizontalAlignment.Left;
             myBuildingDirectoryControl.VerticalAlignment = VerticalAlignment.Top;
             myBuildingDirectoryControl.Margin = new Thickness(GetWidth_PixelFromRatio(myBlockDetail.Left), GetHeight_PixelFromRatio(myBlockDetail.Top), 0, 0);
@@ -308,15 +308,15 @@ namespace NorvaLix
             }
             // The keys bgcolor, transparent, color, temp_max_color, temp_min_color and font are
             // read without a ContainsKey check, so the block settings must supply them.
-            myWeatherForecastControl.SetBackgroundColor((string)((System.Json.JsonValue)myData)["bgcolor"], (string)((System.Json.JsonValue)myData)["transparent"]);
-            myWeatherForecastControl.SetFontColor((string)((System.Json.JsonValue)myData)["color"],(string)((System.Json.JsonValue)myData)["temp_max_color"], (string)((System.Json.JsonValue)myData)["temp_min_color"]);
-            if (((System.Json.JsonValue)myData).ContainsKey("fontObject"))
+            myWeatherForecastControl.SetBackgroundColor((string)myData["bgcolor"], (string)myData["transparent"]);
+            myWeatherForecastControl.SetFontColor((string)myData["color"],(string)myData["temp_max_color"], (string)myData["temp_min_color"]);
+            if (myData.ContainsKey("fontObject"))
             {
-                myWeatherForecastControl.SetFontFamily((string)((System.Json.JsonValue)myData)["font"], ((System.Json.JsonValue)myData)["fontObject"] as System.Json.JsonObject);
+                myWeatherForecastControl.SetFontFamily((string)myData["font"], myData["fontObject"] as System.Json.JsonObject);
             }
             else
             {
-                myWeatherForecastControl.SetFontFamily((string)((System.Json.JsonValue)myData)["font"]);
+                myWeatherForecastControl.SetFontFamily((string)myData["font"]);
             }
             myBlockDetail.IdleInteractiveDuration = idle_interactive_duration;
             myBlockDetail.IdleInteractiveAction = idle_interactive_action;
@@ -335,7 +335,7 @@ namespace NorvaLix
                 myBlockDetail.SoftwarePath = software_path;
                 myWeatherForecastControl.Click += RunLinkAnotherSoftware;
             }
-            myWeatherForecastControl.SetValue(TagProperty, (NorvaLix.Models.BlockDetail)myBlockDetail);
+            myWeatherForecastControl.SetValue(TagProperty, myBlockDetail);
             myWeatherForecastControl.HorizontalAlignment = HorizontalAlignment.Left;
             myWeatherForecastControl.VerticalAlignment = VerticalAlignment.Top;
             myWeatherForecastControl.Margin = new Thickness(GetWidth_PixelFromRatio(myBlockDetail.Left), GetHeight_PixelFromRatio(myBlockDetail.Top), 0, 0);
@@ -352,59 +352,59 @@ namespace NorvaLix
         {
             Control.Slideshow.SlideshowBaseControl mySlideshowControl = null;
             // animation is read without a ContainsKey check, so it must be present.
-            if ((string)((System.Json.JsonValue)myData)["animation"] == "default")
+            if ((string)myData["animation"] == "default")
             {
                 mySlideshowControl = new Control.Slideshow.SlideshowDefaultControl();
             }
-            else if ((string)((System.Json.JsonValue)myData)["animation"] == "accordion")
+            else if ((string)myData["animation"] == "accordion")
             {
                 mySlideshowControl = new Control.Slideshow.SlideshowAccordionControl();
             }
-            else if ((string)((System.Json.JsonValue)myData)["animation"] == "background2foreground")
+            else if ((string)myData["animation"] == "background2foreground")
             {
                 mySlideshowControl = new Control.Slideshow.SlideshowBGToFGControl();
             }
-            else if ((string)((System.Json.JsonValue)myData)["animation"] == "cubein")
+            else if ((string)myData["animation"] == "cubein")
             {
                 mySlideshowControl = new Control.Slideshow.SlideshowCubeInControl();
             }
-            else if ((string)((System.Json.JsonValue)myData)["animation"] == "depthpage")
+            else if ((string)myData["animation"] == "depthpage")
             {
                 mySlideshowControl = new Control.Slideshow.SlideshowDepthPageControl();
             }
-            else if ((string)((System.Json.JsonValue)myData)["animation"] == "fade")
+            else if ((string)myData["animation"] == "fade")
             {
                 mySlideshowControl = new Control.Slideshow.SlideshowFadeControl();
             }
-            else if ((string)((System.Json.JsonValue)myData)["animation"] == "fliphorizontal")
+            else if ((string)myData["animation"] == "fliphorizontal")
             {
                 mySlideshowControl = new Control.Slideshow.SlideshowFlipHorizontalControl();
             }
-            else if ((string)((System.Json.JsonValue)myData)["animation"] == "rotatedown")
+            else if ((string)myData["animation"] == "rotatedown")
             {
                 mySlideshowControl = new Control.Slideshow.SlideshowRotateDownControl();
             }
-            else if ((string)((System.Json.JsonValue)myData)["animation"] == "rotateup")
+            else if ((string)myData["animation"] == "rotateup")
             {
                 mySlideshowControl = new Control.Slideshow.SlideshowRotateUpControl();
             }
-            else if ((string)((System.Json.JsonValue)myData)["animation"] == "stack")
+            else if ((string)myData["animation"] == "stack")
             {
                 mySlideshowControl = new Control.Slideshow.SlideshowStackControl();
             }
-            else if ((string)((System.Json.JsonValue)myData)["animation"] == "tablet")
+            else if ((string)myData["animation"] == "tablet")
             {
                 mySlideshowControl = new Control.Slideshow.SlideshowTabletControl();
             }
-            else if ((string)((System.Json.JsonValue)myData)["animation"] == "zoomin")
+            else if ((string)myData["animation"] == "zoomin")
             {
                 mySlideshowControl = new Control.Slideshow.SlideshowZoomInControl();
             }
-            else if ((string)((System.Json.JsonValue)myData)["animation"] == "zoomout")
+            else if ((string)myData["animation"] == "zoomout")
             {
                 mySlideshowControl = new Control.Slideshow.SlideshowZoomOutControl();
             }
-            else if ((string)((System.Json.JsonValue)myData)["animation"] == "zoomoutslide")
+            else if ((string)myData["animation"] == "zoomoutslide")
             {
                 mySlideshowControl = new Control.Slideshow.SlideshowZoomOutSlideControl();
             }
@@ -415,11 +415,11 @@ namespace NorvaLix
             // Images, scale type, colors, direction and duration are all set before
             // BeginSlideShow, so the first slide starts with the full settings. duration must be
             // numeric for the int cast.
-            mySlideshowControl.SetDataImage(((System.Json.JsonValue)myData)["slideshow"]);
-            mySlideshowControl.SetScaleType((string)((System.Json.JsonValue)myData)["scaletype"]);
-            mySlideshowControl.SetBackgroundColor((string)((System.Json.JsonValue)myData)["bgcolor"], (string)((System.Json.JsonValue)myData)["transparent"]);
-            mySlideshowControl.SetDataDirection((string)((System.Json.JsonValue)myData)["direction"]);
-            mySlideshowControl.SetDataDuration((int)((System.Json.JsonValue)myData)["duration"]);
+            mySlideshowControl.SetDataImage(myData["slideshow"]);
+            mySlideshowControl.SetScaleType((string)myData["scaletype"]);
+            mySlideshowControl.SetBackgroundColor((string)myData["bgcolor"], (string)myData["transparent"]);
+            mySlideshowControl.SetDataDirection((string)myData["direction"]);
+            mySlideshowControl.SetDataDuration((int)myData["duration"]);
             mySlideshowControl.BeginSlideShow();
             myBlockDetail.IdleInteractiveDuration = idle_interactive_duration;
             myBlockDetail.IdleInteractiveAction = idle_interactive_action;
@@ -438,7 +438,7 @@ namespace NorvaLix
                 myBlockDetail.SoftwarePath = software_path;
                 mySlideshowControl.Click += RunLinkAnotherSoftware;
             }
-            mySlideshowControl.SetValue(TagProperty, (NorvaLix.Models.BlockDetail)myBlockDetail);
+            mySlideshowControl.SetValue(TagProperty, myBlockDetail);
             mySlideshowControl.HorizontalAlignment = HorizontalAlignment.Left;
             mySlideshowControl.VerticalAlignment = VerticalAlignment.Top;
             mySlideshowControl.Margin = new Thickness(GetWidth_PixelFromRatio(myBlockDetail.Left), GetHeight_PixelFromRatio(myBlockDetail.Top), 0, 0);
@@ -454,7 +454,7 @@ namespace NorvaLix
         private UserControl createNotFoundElement(NorvaLix.Models.BlockDetail myBlockDetail, System.Json.JsonObject myData, string link_campaign, string link_inside_layout_direction, int idle_interactive_duration, string idle_interactive_action, string software_path)
         {
             Control.NotFoundControl NotFoundControl = new Control.NotFoundControl();
-            NotFoundControl.SetValue(TagProperty, (NorvaLix.Models.BlockDetail)myBlockDetail);
+            NotFoundControl.SetValue(TagProperty, myBlockDetail);
             NotFoundControl.HorizontalAlignment = HorizontalAlignment.Left;
             NotFoundControl.VerticalAlignment = VerticalAlignment.Top;
             NotFoundControl.Margin = new Thickness(GetWidth_PixelFromRatio(myBlockDetail.Left), GetHeight_PixelFromRatio(myBlockDetail.Top), 0, 0);
@@ -486,8 +486,8 @@ namespace NorvaLix
                 myBlockDetail.SoftwarePath = software_path;
                 myAnalogClockControl.Click += RunLinkAnotherSoftware;
             }
-            myAnalogClockControl.SetBackgroundColor((string)((System.Json.JsonValue)myData)["bgcolor"]);
-            myAnalogClockControl.SetValue(TagProperty, (NorvaLix.Models.BlockDetail)myBlockDetail);
+            myAnalogClockControl.SetBackgroundColor((string)myData["bgcolor"]);
+            myAnalogClockControl.SetValue(TagProperty, myBlockDetail);
             // As every block, the margin fixes the clock's top-left corner.
             myAnalogClockControl.HorizontalAlignment = HorizontalAlignment.Left;
             myAnalogClockControl.VerticalAlignment = VerticalAlignment.Top;
@@ -520,8 +520,8 @@ namespace NorvaLix
                 myBlockDetail.SoftwarePath = software_path;
                 myLiveStreamControl.Click += RunLinkAnotherSoftware;
             }
-            myLiveStreamControl.SetVideoURL((string)((System.Json.JsonValue)myData)["url"]);
-            myLiveStreamControl.SetValue(TagProperty, (NorvaLix.Models.BlockDetail)myBlockDetail);
+            myLiveStreamControl.SetVideoURL((string)myData["url"]);
+            myLiveStreamControl.SetValue(TagProperty, myBlockDetail);
             myLiveStreamControl.HorizontalAlignment = HorizontalAlignment.Left;
             myLiveStreamControl.VerticalAlignment = VerticalAlignment.Top;
             myLiveStreamControl.Margin = new Thickness(GetWidth_PixelFromRatio(myBlockDetail.Left), GetHeight_PixelFromRatio(myBlockDetail.Top), 0, 0);
@@ -554,13 +554,13 @@ namespace NorvaLix
                 myBlockDetail.SoftwarePath = software_path;
                 myYoutubePlaylistControl.Click += RunLinkAnotherSoftware;
             }
-            myYoutubePlaylistControl.SetValue(TagProperty, (NorvaLix.Models.BlockDetail)myBlockDetail);
+            myYoutubePlaylistControl.SetValue(TagProperty, myBlockDetail);
             myYoutubePlaylistControl.HorizontalAlignment = HorizontalAlignment.Left;
             myYoutubePlaylistControl.VerticalAlignment = VerticalAlignment.Top;
             myYoutubePlaylistControl.Margin = new Thickness(GetWidth_PixelFromRatio(myBlockDetail.Left), GetHeight_PixelFromRatio(myBlockDetail.Top), 0, 0);
             myYoutubePlaylistControl.Width = GetWidth_PixelFromRatio(myBlockDetail.Width);
             myYoutubePlaylistControl.Height = GetHeight_PixelFromRatio(myBlockDetail.Height);
-            myYoutubePlaylistControl.SetYoutubePlayListID((string)((System.Json.JsonValue)myData)["playlistid"]);
+            myYoutubePlaylistControl.SetYoutubePlayListID((string)myData["playlistid"]);
             return myYoutubePlaylistControl;
         }
 
@@ -588,13 +588,13 @@ namespace NorvaLix
                 myBlockDetail.SoftwarePath = software_path;
                 myYoutubeControl.Click += RunLinkAnotherSoftware;
             }
-            myYoutubeControl.SetValue(TagProperty, (NorvaLix.Models.BlockDetail)myBlockDetail);
+            myYoutubeControl.SetValue(TagProperty, myBlockDetail);
             myYoutubeControl.HorizontalAlignment = HorizontalAlignment.Left;
             myYoutubeControl.VerticalAlignment = VerticalAlignment.Top;
             myYoutubeControl.Margin = new Thickness(GetWidth_PixelFromRatio(myBlockDetail.Left), GetHeight_PixelFromRatio(myBlockDetail.Top), 0, 0);
             myYoutubeControl.Width = GetWidth_PixelFromRatio(myBlockDetail.Width);
             myYoutubeControl.Height = GetHeight_PixelFromRatio(myBlockDetail.Height);
-            myYoutubeControl.SetYoutubeID((string)((System.Json.JsonValue)myData)["videoid"]);
+            myYoutubeControl.SetYoutubeID((string)myData["videoid"]);
             return myYoutubeControl;
         }
     }

@@ -231,7 +231,7 @@ namespace NorvaLix
                     Console.WriteLine("NOT FOUND WEB BROWSER3");
                     System.GC.Collect();
                     System.GC.WaitForPendingFinalizers();
-                    var win = (Window)new MainWindow();
+                    var win = new MainWindow();
                     win.Show();
                     //Close current window.
                     this.Close();
@@ -293,10 +293,10 @@ namespace NorvaLix
         private void checkUninteractiveFromAnotherSoftwareIdleTime(System.Object source, ElapsedEventArgs e, int idleCompare)
         {
             var _idleTimeInfo = IdleTimeDetector.GetIdleTimeInfo();
-            Console.WriteLine("IDLE TIME: " + _idleTimeInfo.IdleTime.TotalSeconds.ToString() + ", COMPARE TO: " + ((int)idleCompare * 60).ToString());
+            Console.WriteLine("IDLE TIME: " + _idleTimeInfo.IdleTime.TotalSeconds.ToString() + ", COMPARE TO: " + (idleCompare * 60).ToString());
             // idleCompare is in minutes. Example: 5 means 300 seconds of system-wide input idle
             // time.
-            if (_idleTimeInfo.IdleTime.TotalSeconds >= ((int)idleCompare * 60))
+            if (_idleTimeInfo.IdleTime.TotalSeconds >= (idleCompare * 60))
             {
                 this.Dispatcher.Invoke(new Action(
                 () =>
@@ -539,10 +539,6 @@ namespace NorvaLix
             {
                 return;
             }
-            string chkDate = DateTime.Now.Date.ToString("yyyy-MM-dd", new System.Globalization.CultureInfo("en-GB"));
-            DateTime dtChkDate = DateTime.ParseExact(chkDate, "yyyy-MM-dd", new System.Globalization.CultureInfo("en-GB"));
-
-
             string chkTime = DateTime.Now.ToString("HH:mm");
             // Only the hour and minute are parsed, so all three times fall on today's date and
             // only the times of day are compared.
@@ -588,7 +584,7 @@ namespace NorvaLix
                             GC.WaitForPendingFinalizers();
                             // Replaces this window with StandbyWindow. This runs from startShow
                             // and from the once-a-minute check.
-                            var win = (Window)new StandbyWindow();
+                            var win = new StandbyWindow();
                             win.Show();
                             //Close current window.
                             this.Close();

@@ -126,10 +126,6 @@ namespace NorvaLix
                 return;
             }
 
-            String curDate = DateTime.Now.ToString("yyyy-MM-dd");
-            // Parsed but never used below.
-            DateTime curDateTime2 = DateTime.ParseExact(curDate, "yyyy-MM-dd", System.Globalization.CultureInfo.CreateSpecificCulture("en-GB"));
-
             String curTime = DateTime.Now.ToString("HH:mm");
             // Parsing only "HH:mm" gives today's date at that time, so it compares like-for-like
             // with the start and end values. Example: at 14:30 with start "9:00", end "17:00" the
