@@ -479,7 +479,7 @@ namespace NorvaLix
                     {
                         // Permanent entries are skipped here because
                         // checkAdvancedPermanentCampaign has already handled them.
-                        if ((int)campaignDataJsonObject["data"]["advance_and_schedule_campaigns"][currentScheduleCampaign]["is_permanent"] != 1)
+                        if ((int)campaignDataJsonObject["data"]["advance_and_schedule_campaigns"][currentScheduleCampaign]["is_permanent"] != (int)AppLogic.ScheduledCampaign.IS_DEFAULT_CAMPAIGN.YES)
                         {
                             now = DateTime.Now;
 
@@ -932,7 +932,7 @@ namespace NorvaLix
 
             for (int currentAdvanceAndScheduleCampaign = 0; currentAdvanceAndScheduleCampaign < totalAdvanceAndScheduleCampaign; currentAdvanceAndScheduleCampaign++)
             {
-                if ((int)campaignDataJsonObject["data"]["advance_and_schedule_campaigns"][currentAdvanceAndScheduleCampaign]["is_permanent"] == 1)
+                if ((int)campaignDataJsonObject["data"]["advance_and_schedule_campaigns"][currentAdvanceAndScheduleCampaign]["is_permanent"] == (int)AppLogic.ScheduledCampaign.IS_DEFAULT_CAMPAIGN.YES)
                 {
                     DateTime now = DateTime.Now;
 

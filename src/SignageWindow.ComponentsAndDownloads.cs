@@ -484,7 +484,7 @@ namespace NorvaLix
             // This is today's date at midnight. Comparing it with the campaign start and end dates
             // makes both dates inclusive. For example, a campaign ending on its end date still
             // counts on that whole day.
-            DateTime nowDateOfWeek = DateTime.ParseExact(nowDate, "yyyy-MM-dd", new CultureInfo("en-GB"));
+            DateTime today = DateTime.ParseExact(nowDate, "yyyy-MM-dd", new CultureInfo("en-GB"));
             string nowTime = (DateTime.Now).ToString("HH:mm");
             // Parsing "HH:mm" alone gives a time on today's date, with seconds dropped. Both
             // bounds are parsed the same way, so only hour and minute are compared. For example,
@@ -494,9 +494,9 @@ namespace NorvaLix
             for (int i = 0; i < countRepeatingCampaigns; i++)
             {
                 string repeatingStartDate = (string)myJsonObject["data"]["repeating_campaigns"][i]["startdate"];
-                DateTime repeatingStartDateofWeek = DateTime.ParseExact(repeatingStartDate, "yyyy-MM-dd", new CultureInfo("en-GB"));
+                DateTime repeatingStartDay = DateTime.ParseExact(repeatingStartDate, "yyyy-MM-dd", new CultureInfo("en-GB"));
                 string repeatingEndDate = (string)myJsonObject["data"]["repeating_campaigns"][i]["enddate"];
-                DateTime repeatingEndDateOfWeek = DateTime.ParseExact(repeatingEndDate, "yyyy-MM-dd", new CultureInfo("en-GB"));
+                DateTime repeatingEndDay = DateTime.ParseExact(repeatingEndDate, "yyyy-MM-dd", new CultureInfo("en-GB"));
 
                 string repeatingStartTime = (string)myJsonObject["data"]["repeating_campaigns"][i]["starttime"];
                 DateTime repeatingStartTimeOfDay = DateTime.ParseExact(repeatingStartTime, "HH:mm", new CultureInfo("en-GB"));
@@ -509,7 +509,7 @@ namespace NorvaLix
                 // A campaign inside its date range is checked further. A campaign whose dates are
                 // still ahead only has its files collected without forcing a download. One that
                 // has already ended is skipped.
-                if (DateTime.Compare(nowDateOfWeek, repeatingStartDateofWeek) >= 0 && DateTime.Compare(nowDateOfWeek, repeatingEndDateOfWeek) <= 0)
+                if (DateTime.Compare(today, repeatingStartDay) >= 0 && DateTime.Compare(today, repeatingEndDay) <= 0)
                 {
                     if 
                     (
@@ -536,7 +536,7 @@ namespace NorvaLix
                         collectCampaignResourceFiles(campaign);
                     }
                 }
-                else if (DateTime.Compare(nowDateOfWeek, repeatingStartDateofWeek) < 0)
+                else if (DateTime.Compare(today, repeatingStartDay) < 0)
                 {
                     // check files but it will not force download
                     collectCampaignResourceFiles(campaign);
@@ -548,7 +548,7 @@ namespace NorvaLix
             for (int i = 0; i < countAdvanceCampaigns; i++)
             {
                 // not check playlist
-                if((int)myJsonObject["data"]["advance_and_schedule_campaigns"][i]["is_permanent"] == 1)
+                if((int)myJsonObject["data"]["advance_and_schedule_campaigns"][i]["is_permanent"] == (int)AppLogic.ScheduledCampaign.IS_DEFAULT_CAMPAIGN.YES)
                 {
                     // Campaigns with is_permanent equal to 1 are left out of this pass entirely.
                     continue;

@@ -147,7 +147,7 @@ namespace NorvaLix {
 			}
 			else if (feature == "analog_clock")
 			{
-				var myUserControl = crateAnalogClockElement(myBlockDetail, obj, link_campaign, link_inside_layout_direction, idle_interactive_duration, idle_interactive_action, software_path);
+				var myUserControl = createAnalogClockElement(myBlockDetail, obj, link_campaign, link_inside_layout_direction, idle_interactive_duration, idle_interactive_action, software_path);
 				myUserControl.SetValue(Panel.ZIndexProperty, myBlockDetail.Ordering);
 				myGrid.Children.Add(myUserControl);
 			}

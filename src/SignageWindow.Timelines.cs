@@ -154,7 +154,7 @@ namespace NorvaLix
                 for (int i = 0; i < length; i++)
                 {
                     // Permanent entries are never picked here.
-                    if ((int)myJsonObject["data"]["advance_and_schedule_campaigns"][i]["is_permanent"] != 1)
+                    if ((int)myJsonObject["data"]["advance_and_schedule_campaigns"][i]["is_permanent"] != (int)AppLogic.ScheduledCampaign.IS_DEFAULT_CAMPAIGN.YES)
                     {
                         // Start and end are full date-times here. A window can span several days,
                         // and each bound is compared to the minute.

@@ -114,12 +114,12 @@ namespace NorvaLix {
         void MyUserControl_DynamicQRContentEventHandler(object sender, DynamicQRContentEventArgs e)
         {
             // Assumes the event is raised only by a UserControl whose Tag holds a BlockDetail; any
-            // other sender leaves myUSer null and fails on the next line.
-            UserControl myUSer = sender as UserControl;
-            BlockDetail myb = (BlockDetail)myUSer.GetValue(FrameworkContentElement.TagProperty);
+            // other sender leaves myUserControl null and fails on the next line.
+            UserControl myUserControl = sender as UserControl;
+            BlockDetail myBlockDetail = (BlockDetail)myUserControl.GetValue(FrameworkContentElement.TagProperty);
             // Overwrite, not Add: the entry for this block already exists from block creation, so
             // each QR update replaces the stored content instead of throwing on a duplicate key.
-            dictDynamicQRTimelineOfBlock[myb.ID] = e.content;
+            dictDynamicQRTimelineOfBlock[myBlockDetail.ID] = e.content;
             // Only "weburl" updates regenerate the image; other types just record the content in
             // the dictionary above.
             if (e.type == "weburl")

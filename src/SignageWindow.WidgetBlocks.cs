@@ -133,42 +133,42 @@ namespace NorvaLix
             }
             else if (myLayout == Models.MeetingRoom.LAYOUT_SINGLE_AGENDA)
             {
-                Control.MeetingRoom.MeetingRoomSingleAgendaControl myMeetingRoomMultipleAgendaControl = new Control.MeetingRoom.MeetingRoomSingleAgendaControl();
-                myMeetingRoomMultipleAgendaControl.SetBackgroundColor((string)myData["bgcolor"], (string)myData["transparent"]);
-                myMeetingRoomMultipleAgendaControl.setFontSize((int)myData["fontsize"]);
-                myMeetingRoomMultipleAgendaControl.SetColor(title_color, subtitle_color, datetime_color, name_color, name_bg_color, divider_color);
-                myMeetingRoomMultipleAgendaControl.layout = myLayout;
+                Control.MeetingRoom.MeetingRoomSingleAgendaControl myMeetingRoomSingleAgendaControl = new Control.MeetingRoom.MeetingRoomSingleAgendaControl();
+                myMeetingRoomSingleAgendaControl.SetBackgroundColor((string)myData["bgcolor"], (string)myData["transparent"]);
+                myMeetingRoomSingleAgendaControl.setFontSize((int)myData["fontsize"]);
+                myMeetingRoomSingleAgendaControl.SetColor(title_color, subtitle_color, datetime_color, name_color, name_bg_color, divider_color);
+                myMeetingRoomSingleAgendaControl.layout = myLayout;
                 if (myData.ContainsKey("fontObject"))
                 {
-                    myMeetingRoomMultipleAgendaControl.SetFontFamily((string)myData["font"], myData["fontObject"] as System.Json.JsonObject);
+                    myMeetingRoomSingleAgendaControl.SetFontFamily((string)myData["font"], myData["fontObject"] as System.Json.JsonObject);
                 }
                 else
                 {
-                    myMeetingRoomMultipleAgendaControl.SetFontFamily((string)myData["font"]);
+                    myMeetingRoomSingleAgendaControl.SetFontFamily((string)myData["font"]);
                 }
-                myMeetingRoomMultipleAgendaControl.setRooms((System.Json.JsonArray)myData["rooms"], current_date, one_agenda_per_room);
+                myMeetingRoomSingleAgendaControl.setRooms((System.Json.JsonArray)myData["rooms"], current_date, one_agenda_per_room);
                 if (link_campaign != "" && link_campaign != null)
                 {
                     myBlockDetail.LinkCampaignID = link_campaign;
-                    myMeetingRoomMultipleAgendaControl.Click += RunLinkCampaign;
+                    myMeetingRoomSingleAgendaControl.Click += RunLinkCampaign;
                 }
                 else if (link_inside_layout_direction == "1" || link_inside_layout_direction == "-1")
                 {
                     myBlockDetail.LinkInsideLayoutDirection = link_inside_layout_direction;
-                    myMeetingRoomMultipleAgendaControl.Click += RunLinkLayout;
+                    myMeetingRoomSingleAgendaControl.Click += RunLinkLayout;
                 }
                 else if (software_path != null && software_path != "")
                 {
                     myBlockDetail.SoftwarePath = software_path;
-                    myMeetingRoomMultipleAgendaControl.Click += RunLinkAnotherSoftware;
+                    myMeetingRoomSingleAgendaControl.Click += RunLinkAnotherSoftware;
                 }
-                myMeetingRoomMultipleAgendaControl.SetValue(TagProperty, myBlockDetail);
-                myMeetingRoomMultipleAgendaControl.HorizontalAlignment = HorizontalAlignment.Left;
-                myMeetingRoomMultipleAgendaControl.VerticalAlignment = VerticalAlignment.Top;
-                myMeetingRoomMultipleAgendaControl.Margin = new Thickness(GetWidth_PixelFromRatio(myBlockDetail.Left), GetHeight_PixelFromRatio(myBlockDetail.Top), 0, 0);
-                myMeetingRoomMultipleAgendaControl.Width = GetWidth_PixelFromRatio(myBlockDetail.Width);
-                myMeetingRoomMultipleAgendaControl.Height = GetHeight_PixelFromRatio(myBlockDetail.Height);
-                return myMeetingRoomMultipleAgendaControl;
+                myMeetingRoomSingleAgendaControl.SetValue(TagProperty, myBlockDetail);
+                myMeetingRoomSingleAgendaControl.HorizontalAlignment = HorizontalAlignment.Left;
+                myMeetingRoomSingleAgendaControl.VerticalAlignment = VerticalAlignment.Top;
+                myMeetingRoomSingleAgendaControl.Margin = new Thickness(GetWidth_PixelFromRatio(myBlockDetail.Left), GetHeight_PixelFromRatio(myBlockDetail.Top), 0, 0);
+                myMeetingRoomSingleAgendaControl.Width = GetWidth_PixelFromRatio(myBlockDetail.Width);
+                myMeetingRoomSingleAgendaControl.Height = GetHeight_PixelFromRatio(myBlockDetail.Height);
+                return myMeetingRoomSingleAgendaControl;
             }
             else if (myLayout == Models.MeetingRoom.LAYOUT_SINGLE_COLUMN)
             {
@@ -453,20 +453,20 @@ namespace NorvaLix
         /// </summary>
         private UserControl createNotFoundElement(NorvaLix.Models.BlockDetail myBlockDetail, System.Json.JsonObject myData, string link_campaign, string link_inside_layout_direction, int idle_interactive_duration, string idle_interactive_action, string software_path)
         {
-            Control.NotFoundControl NotFoundControl = new Control.NotFoundControl();
-            NotFoundControl.SetValue(TagProperty, myBlockDetail);
-            NotFoundControl.HorizontalAlignment = HorizontalAlignment.Left;
-            NotFoundControl.VerticalAlignment = VerticalAlignment.Top;
-            NotFoundControl.Margin = new Thickness(GetWidth_PixelFromRatio(myBlockDetail.Left), GetHeight_PixelFromRatio(myBlockDetail.Top), 0, 0);
-            NotFoundControl.Width = GetWidth_PixelFromRatio(myBlockDetail.Width);
-            NotFoundControl.Height = GetHeight_PixelFromRatio(myBlockDetail.Height);
-            return NotFoundControl;
+            Control.NotFoundControl myNotFoundControl = new Control.NotFoundControl();
+            myNotFoundControl.SetValue(TagProperty, myBlockDetail);
+            myNotFoundControl.HorizontalAlignment = HorizontalAlignment.Left;
+            myNotFoundControl.VerticalAlignment = VerticalAlignment.Top;
+            myNotFoundControl.Margin = new Thickness(GetWidth_PixelFromRatio(myBlockDetail.Left), GetHeight_PixelFromRatio(myBlockDetail.Top), 0, 0);
+            myNotFoundControl.Width = GetWidth_PixelFromRatio(myBlockDetail.Width);
+            myNotFoundControl.Height = GetHeight_PixelFromRatio(myBlockDetail.Height);
+            return myNotFoundControl;
         }
 
         /// <summary>
         /// Builds the analog clock block, which only needs bgcolor from the settings.
         /// </summary>
-        private UserControl crateAnalogClockElement(NorvaLix.Models.BlockDetail myBlockDetail, System.Json.JsonObject myData, string link_campaign, string link_inside_layout_direction, int idle_interactive_duration, string idle_interactive_action, string software_path)
+        private UserControl createAnalogClockElement(NorvaLix.Models.BlockDetail myBlockDetail, System.Json.JsonObject myData, string link_campaign, string link_inside_layout_direction, int idle_interactive_duration, string idle_interactive_action, string software_path)
         {
             Control.AnalogClockControl myAnalogClockControl = new Control.AnalogClockControl();
             myBlockDetail.IdleInteractiveDuration = idle_interactive_duration;

@@ -83,32 +83,32 @@ namespace NorvaLix
             }
             else if ((string)playerConfigObject["standby_policy"] == "specific")
             {
-                int testday = (int)DateTime.Now.DayOfWeek;
-                if (testday == 0)
+                int dayOfWeek = (int)DateTime.Now.DayOfWeek;
+                if (dayOfWeek == 0)
                 {
                     standbyDayName = "sun";
                 }
-                else if (testday == 1)
+                else if (dayOfWeek == 1)
                 {
                     standbyDayName = "mon";
                 }
-                else if (testday == 2)
+                else if (dayOfWeek == 2)
                 {
                     standbyDayName = "tue";
                 }
-                else if (testday == 3)
+                else if (dayOfWeek == 3)
                 {
                     standbyDayName = "wed";
                 }
-                else if (testday == 4)
+                else if (dayOfWeek == 4)
                 {
                     standbyDayName = "thu";
                 }
-                else if (testday == 5)
+                else if (dayOfWeek == 5)
                 {
                     standbyDayName = "fri";
                 }
-                else if (testday == 6)
+                else if (dayOfWeek == 6)
                 {
                     standbyDayName = "sat";
                 }
