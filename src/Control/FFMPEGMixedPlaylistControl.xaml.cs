@@ -195,7 +195,7 @@ namespace NorvaLix.Control
                     // Seconds are rounded with Math.Round, which rounds halves to even. So 4500 ms
                     // reports 4 s, 5500 ms reports 6 s, and 400 ms reports 0 s. A difference of
                     // zero or less writes no report.
-                    AdsDisplayReport adsDisplayReport = new AdsDisplayReport(shownMediaItem.content_uuid, shownMediaItem.content_name, tsStartShowing, tsEndShowing, (int)Math.Round((float)(difftime / 1000f)));
+                    AdsDisplayReport adsDisplayReport = new AdsDisplayReport(shownMediaItem.content_uuid, shownMediaItem.content_name, tsStartShowing, tsEndShowing, (int)Math.Round(difftime / 1000f));
                     AdsDisplayReport.insert(adsDisplayReport);
                 }
             }
@@ -471,7 +471,7 @@ namespace NorvaLix.Control
                 if (difftime > 0)
                 {
                     MixedMedia mixedMediaItem = (MixedMedia)mixedMediaItems[currentMediaIndex];
-                    AdsDisplayReport adsDisplayReport = new AdsDisplayReport(mixedMediaItem.content_uuid, mixedMediaItem.content_name, tsStartShowing, tsEndShowing, (int)Math.Round((float)(difftime / 1000f)));
+                    AdsDisplayReport adsDisplayReport = new AdsDisplayReport(mixedMediaItem.content_uuid, mixedMediaItem.content_name, tsStartShowing, tsEndShowing, (int)Math.Round(difftime / 1000f));
                     AdsDisplayReport.insert(adsDisplayReport);
                 }
             }

@@ -147,7 +147,7 @@ namespace NorvaLix.Control
                 if (difftime > 0)
                 {
                     MixedMedia shownMediaItem = (MixedMedia)mixedMediaItems[shownMediaIndex];
-                    AdsDisplayReport adsDisplayReport = new AdsDisplayReport(shownMediaItem.content_uuid, shownMediaItem.content_name, tsStartShowing, tsEndShowing, (int)Math.Round((float)(difftime / 1000f)));
+                    AdsDisplayReport adsDisplayReport = new AdsDisplayReport(shownMediaItem.content_uuid, shownMediaItem.content_name, tsStartShowing, tsEndShowing, (int)Math.Round(difftime / 1000f));
                     AdsDisplayReport.insert(adsDisplayReport);
                 }
             }
@@ -367,7 +367,7 @@ namespace NorvaLix.Control
                 if (difftime > 0)
                 {
                     MixedMedia mixedMediaItem = (MixedMedia)mixedMediaItems[currentMediaIndex];
-                    AdsDisplayReport adsDisplayReport = new AdsDisplayReport(mixedMediaItem.content_uuid, mixedMediaItem.content_name, tsStartShowing, tsEndShowing, (int)Math.Round((float)(difftime / 1000f)));
+                    AdsDisplayReport adsDisplayReport = new AdsDisplayReport(mixedMediaItem.content_uuid, mixedMediaItem.content_name, tsStartShowing, tsEndShowing, (int)Math.Round(difftime / 1000f));
                     AdsDisplayReport.insert(adsDisplayReport);
                 }
             }

@@ -58,7 +58,7 @@ namespace NorvaLix.Control {
             checkVideoPlayingState.Interval = 500;
             checkVideoPlayingState.Enabled = true;
 
-            this.Loaded += VideoPlaylistControl_Loaded;
+            this.Loaded += FFMPEGVideoPlaylistControl_Loaded;
         }
 
         /// <summary>
@@ -79,7 +79,7 @@ namespace NorvaLix.Control {
         /// <summary>
         /// The flag is set when the first video is not cached before the control is in a window.
         /// </summary>
-        private void VideoPlaylistControl_Loaded(object sender, RoutedEventArgs e)
+        private void FFMPEGVideoPlaylistControl_Loaded(object sender, RoutedEventArgs e)
         {
             if (!isWaitingToGetWindowForOpenMainWindow)
                 return;
@@ -149,14 +149,14 @@ namespace NorvaLix.Control {
 				if (dataVideo[currentDataVideo] == null) {
                     if (currentDataVideo==0)
                     {
-						SignageWindow cpw = (SignageWindow) Window.GetWindow(this);
+						SignageWindow window = (SignageWindow) Window.GetWindow(this);
 						// Until the control is in a window there is nothing to hand control back
 						// to: the Loaded handler does it then.
-						if (cpw == null){
+						if (window == null){
 							isWaitingToGetWindowForOpenMainWindow = true;
 							return;
 						}
-						cpw.openMainWindow();
+						window.openMainWindow();
                     }
                     else
                         nextVideo();

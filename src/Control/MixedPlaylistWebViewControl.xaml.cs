@@ -179,18 +179,17 @@ namespace NorvaLix.Control
                     // to 00:00 UTC.
                     long tsEndShowing = (long)(DateTime.Now.Subtract(new DateTime(1970, 1, 1)).TotalMilliseconds - TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow).TotalMilliseconds);
 
-                    // Despite the name, this difference is in milliseconds. The value is divided
-                    // by 1000 below to get the reported seconds.
-                    long differenceSeconds = tsEndShowing - tsStartShowing;
+                    // It is divided by 1000 below to get the reported seconds.
+                    long differenceMilliseconds = tsEndShowing - tsStartShowing;
 
                     // A zero or negative span is not reported, for example when the clock moves
                     // back between two items.
-                    if (differenceSeconds > 0)
+                    if (differenceMilliseconds > 0)
                     {
                         MixedMedia playlistItem = (MixedMedia)mixedMediaItems[shownIndex];
 
                         AdsDisplayReport report = new AdsDisplayReport(playlistItem.content_uuid, playlistItem.content_name, tsStartShowing, tsEndShowing,
-                        (int)Math.Round(differenceSeconds / 1000F));
+                        (int)Math.Round(differenceMilliseconds / 1000F));
                         AdsDisplayReport.insert(report);
                     }
                 }
@@ -464,8 +463,7 @@ namespace NorvaLix.Control
         {
             if (transparent == "transparent")
             {
-                // The two branches produce the same transparent color.
-                this.Background = new SolidColorBrush(ColorConverter.ConvertFromString("Transparent") is Color ? (Color)ColorConverter.ConvertFromString("Transparent") : Colors.Transparent);
+                this.Background = new SolidColorBrush(Colors.Transparent);
             }
             else
             {
@@ -527,14 +525,14 @@ namespace NorvaLix.Control
             {
                 long tsEndShowing = (long)(DateTime.Now.Subtract(new DateTime(1970, 1, 1)).TotalMilliseconds - TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow).TotalMilliseconds);
 
-                long differenceSeconds = tsEndShowing - tsStartShowing;
+                long differenceMilliseconds = tsEndShowing - tsStartShowing;
 
-                if (differenceSeconds > 0)
+                if (differenceMilliseconds > 0)
                 {
                     MixedMedia playlistItem = (MixedMedia)mixedMediaItems[currentMediaIndex];
 
                     AdsDisplayReport report = new AdsDisplayReport(playlistItem.content_uuid, playlistItem.content_name, tsStartShowing, tsEndShowing,
-                    (int)Math.Round(differenceSeconds / 1000F));
+                    (int)Math.Round(differenceMilliseconds / 1000F));
                     AdsDisplayReport.insert(report);
                 }
             }
