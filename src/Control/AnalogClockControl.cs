@@ -52,16 +52,16 @@ namespace NorvaLix.Control
 
 
             WebBrowser wb = sender as WebBrowser;
-            dynamic jScriptAsHtml = wb.Document;
-            dynamic head = jScriptAsHtml.createElement("script");
-            head.type = "text/javascript";
+            dynamic doc = wb.Document;
+            dynamic script = doc.createElement("script");
+            script.type = "text/javascript";
 
             // An onerror handler that returns true stops the page's script errors from being
             // reported.
-            head.text = "window.onerror = function(msg,url,line) {return true;}";
+            script.text = "window.onerror = function(msg,url,line) {return true;}";
 
 
-            jScriptAsHtml.head.appendChild(head);
+            doc.head.appendChild(script);
 
         }
 

@@ -47,7 +47,7 @@ namespace NorvaLix.Control
         {
             // Scales the configured size by width: fontSize/7 points per 100 px, truncated to int.
             // For example, fontSize 21 at 1000 px wide gives 3 * 10 = 30, and subtitles get 27.
-            int baseFontSize = (int)(((double)fontSize / 7.0) * (ActualWidth / 100.0));
+            int baseFontSize = (int)((fontSize / 7.0) * (ActualWidth / 100.0));
             int baseSmallFontSize = baseFontSize - 3;
             Console.WriteLine("ACTUAL WIDTH: " + ActualWidth + ", BASE FONT SIZE: " + baseFontSize);
             // Rebuilt on every Loaded so a second load does not append duplicate rows.

@@ -85,7 +85,7 @@ namespace NorvaLix.Control
             Storyboard.SetTargetProperty(sb, new PropertyPath(OpacityProperty));
             // Each pass fades from 1 to 0 over one second, then starts a new storyboard, so
             // blinking repeats until the control is unloaded.
-            sb.Completed += (object e, EventArgs s) =>
+            sb.Completed += (object sender, EventArgs args) =>
             {
                 myImageControl.Opacity = 1.0;
 
@@ -107,7 +107,7 @@ namespace NorvaLix.Control
             Storyboard.SetTarget(sb, myImageControl);
             Storyboard.SetTargetProperty(sb, new PropertyPath(OpacityProperty));
             // Fade-in runs once over five seconds and leaves the image fully opaque.
-            sb.Completed += (object e, EventArgs s) =>
+            sb.Completed += (object sender, EventArgs args) =>
             {
                 myImageControl.Opacity = 1.0;
             };

@@ -147,11 +147,11 @@ namespace NorvaLix.Control
         public void SetFontFamily(string fontFamilyName, JsonObject fontObject) {
             Dictionary<string, string> tempCachedResourceFiles = NorvaLixConfig.GetAllCachedResourceFiles();
 
-            if (UtilityHelper.IsGuid(fontFamilyName) && ((JsonObject)fontObject) != null)
+            if (UtilityHelper.IsGuid(fontFamilyName) && fontObject != null)
             {
                 this.myLabel.FontFamily = new FontFamily(
-                    new Uri(NorvaLixConfig.LOCAL_DIRECTORY + "/" + tempCachedResourceFiles[(string)((JsonObject)fontObject)["file"]]),
-                    (string)((JsonObject)fontObject)["name"]
+                    new Uri(NorvaLixConfig.LOCAL_DIRECTORY + "/" + tempCachedResourceFiles[(string)fontObject["file"]]),
+                    (string)fontObject["name"]
                 );
             }
             else if (fontFamilyName != "default")

@@ -36,7 +36,7 @@ namespace NorvaLix.Control
         protected override void OnAttached()
         {
             var tbProperty = DependencyPropertyDescriptor.FromProperty(TextBlock.TextProperty, typeof(TextBlock));
-            tbProperty?.AddValueChanged(AssociatedObject, (e, s) => CalculateFontSize());
+            tbProperty?.AddValueChanged(AssociatedObject, (s, e) => CalculateFontSize());
             AssociatedObject.SizeChanged += (s, e) => CalculateFontSize();
             // The dummy block copies the size settings only once, at attach time.
             dummy.MaxWidth = AssociatedObject.MaxWidth;

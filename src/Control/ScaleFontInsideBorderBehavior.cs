@@ -52,7 +52,7 @@ namespace NorvaLix.Control
             // refit the font.
             DependencyPropertyDescriptor dependencyPropertyDescriptor = DependencyPropertyDescriptor.FromProperty(TextBlock.TextProperty, typeof(TextBlock));
             if (dependencyPropertyDescriptor != null)
-                dependencyPropertyDescriptor.AddValueChanged(AssociatedObject, (object e, EventArgs s) => CalculateFontSize());
+                dependencyPropertyDescriptor.AddValueChanged(AssociatedObject, (object s, EventArgs e) => CalculateFontSize());
             AssociatedObject.SizeChanged += (object s, SizeChangedEventArgs e) => CalculateFontSize();
             // These are copied once, when the behavior is attached; later changes to the TextBlock
             // do not reach the copy.
@@ -113,14 +113,14 @@ namespace NorvaLix.Control
 
             // A Border that has not been laid out yet gives a width of 0 or less; a fixed 20-pixel
             // width then stands in so that MaxTextWidth never gets a non-positive value.
-            double cal = ((Border)textBlock.Parent).ActualWidth - textBlock.Margin.Left - textBlock.Margin.Right;
+            double availableWidth = ((Border)textBlock.Parent).ActualWidth - textBlock.Margin.Left - textBlock.Margin.Right;
 
-            if (cal <= 0) {
+            if (availableWidth <= 0) {
                 System.Console.WriteLine("VALUE LESS THAN 0");
                 formatted.MaxTextWidth = 20;
             }
             else {
-                formatted.MaxTextWidth = cal;
+                formatted.MaxTextWidth = availableWidth;
             }
 
             return (formatted.Height > ((Border)textBlock.Parent).ActualHeight - textBlock.Margin.Top - textBlock.Margin.Bottom);

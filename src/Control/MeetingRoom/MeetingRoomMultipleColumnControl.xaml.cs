@@ -94,7 +94,7 @@ namespace NorvaLix.Control.MeetingRoom
 
             // Scales with the control's width: fontSize 14 on an 800-pixel-wide control gives 14 /
             // 7 * 8 = 16. Cast to int truncates, and a width of 0 gives 0.
-            baseFontSize = (int)((double)(((double)fontSize / 7.0) * ((double)this.ActualWidth / 100.0)));
+            baseFontSize = (int)((fontSize / 7.0) * (this.ActualWidth / 100.0));
             subtitleFontSize = (baseFontSize - 3);
             agendaFontSize = baseFontSize;
 

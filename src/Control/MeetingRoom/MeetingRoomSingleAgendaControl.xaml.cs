@@ -70,7 +70,7 @@ namespace NorvaLix.Control.MeetingRoom
 
             // Same width scaling as the column control: fontSize 14 at 800 pixels wide gives a
             // base of 16, a subtitle of 15, a date of 13 and a room size of 11.
-            baseFontSize = (int)((double)(((double)fontSize / 7.0) * ((double)this.ActualWidth / 100.0)));
+            baseFontSize = (int)((fontSize / 7.0) * (this.ActualWidth / 100.0));
             subtitleFontSize = (baseFontSize - 1);
             agendaFontSize = (baseFontSize - 3);
 
