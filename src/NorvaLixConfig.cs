@@ -98,7 +98,7 @@ namespace NorvaLix
             // from it cannot stop startup.
             try
             {
-                var currentVolume = DeviceInfoHelper.GetCurrentSystemVolume();
+                DeviceInfoHelper.GetCurrentSystemVolume();
             }
             catch (NullReferenceException err)
             {
@@ -310,8 +310,6 @@ namespace NorvaLix
             SQLiteConnection m_dbConnection = new SQLiteConnection("Data Source=" + db_filename);
             m_dbConnection.Open();
 
-            List<string> CacheToRemove = new List<string>();
-
             using (SQLiteCommand command = new SQLiteCommand(m_dbConnection))
             {
                 command.CommandText = "SELECT * FROM DownloadCache";
@@ -334,18 +332,16 @@ namespace NorvaLix
                         }
                         else
                         {
-                            CacheToRemove.Add(remote_url);
-
                             // We'll Remove that records from DownloadCache Table
-                            using (SQLiteCommand insertCommand = new SQLiteCommand(m_dbConnection))
+                            using (SQLiteCommand deleteCommand = new SQLiteCommand(m_dbConnection))
                             {
-                                insertCommand.CommandText = "DELETE FROM DownloadCache where remote_url = @RemoteURL";
-                                insertCommand.Prepare();
-                                insertCommand.Parameters.AddWithValue("@RemoteURL", remote_url);
+                                deleteCommand.CommandText = "DELETE FROM DownloadCache where remote_url = @RemoteURL";
+                                deleteCommand.Prepare();
+                                deleteCommand.Parameters.AddWithValue("@RemoteURL", remote_url);
 
                                 try
                                 {
-                                    insertCommand.ExecuteNonQuery();
+                                    deleteCommand.ExecuteNonQuery();
                                 }
                                 catch (SQLiteException err)
                                 {

@@ -271,7 +271,7 @@ namespace NorvaLix.Helpers
         /// </summary>
         public static String GetActivePhysicalAddress()
         {
-            String fianlMacAddress = String.Empty;
+            String finalMacAddress = String.Empty;
             foreach (System.Net.NetworkInformation.NetworkInterface nic in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
             {
                 if (nic.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up)
@@ -282,11 +282,11 @@ namespace NorvaLix.Helpers
                         continue;
                     if (nic.Description.Contains("Bluetooth"))
                         continue;
-                    fianlMacAddress = nic.GetPhysicalAddress().ToString();
+                    finalMacAddress = nic.GetPhysicalAddress().ToString();
                 }
             }
 
-            return fianlMacAddress;
+            return finalMacAddress;
         }
 
         /// <summary>
@@ -295,7 +295,7 @@ namespace NorvaLix.Helpers
         /// </summary>
         public static String GetEthernetPhysicalAddress()
         {
-            String fianlMacAddress = String.Empty;
+            String finalMacAddress = String.Empty;
             foreach (System.Net.NetworkInformation.NetworkInterface nic in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
             {
                 if (nic.NetworkInterfaceType == System.Net.NetworkInformation.NetworkInterfaceType.Ethernet)
@@ -307,11 +307,11 @@ namespace NorvaLix.Helpers
                     if (nic.Description.Contains("Bluetooth"))
                         continue;
                     String str = BitConverter.ToString(nic.GetPhysicalAddress().GetAddressBytes());
-                    fianlMacAddress = str.Replace("-", ":");
+                    finalMacAddress = str.Replace("-", ":");
                 }
             }
 
-            return fianlMacAddress;
+            return finalMacAddress;
         }
 
         /// <summary>
@@ -319,7 +319,7 @@ namespace NorvaLix.Helpers
         /// </summary>
         public static String GetWirelessPhysicalAddress()
         {
-            String fianlMacAddress = String.Empty;
+            String finalMacAddress = String.Empty;
             foreach (System.Net.NetworkInformation.NetworkInterface nic in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
             {
                 if (nic.NetworkInterfaceType == System.Net.NetworkInformation.NetworkInterfaceType.Wireless80211)
@@ -332,11 +332,11 @@ namespace NorvaLix.Helpers
                         continue;
 
                     String str = BitConverter.ToString(nic.GetPhysicalAddress().GetAddressBytes());
-                    fianlMacAddress = str.Replace("-", ":");
+                    finalMacAddress = str.Replace("-", ":");
                 }
             }
 
-            return fianlMacAddress;
+            return finalMacAddress;
         }
 
         /// <summary>
