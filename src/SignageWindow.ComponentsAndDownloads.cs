@@ -23,7 +23,8 @@ using NorvaLix.Models.Binding;
 namespace NorvaLix
 {
     /// <summary>
-    /// The signage window's components, image and QR code blocks, cache check and background downloads.
+    /// The signage window's components, image and QR code blocks, cache check and background
+    /// downloads.
     /// </summary>
     public partial class SignageWindow : Window
     {

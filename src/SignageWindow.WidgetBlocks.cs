@@ -4,7 +4,8 @@ using System.Windows.Controls;
 namespace NorvaLix
 {
     /// <summary>
-    /// The signage window's meeting room, building directory, weather, slideshow, clock, live-stream and YouTube blocks.
+    /// The signage window's meeting room, building directory, weather, slideshow, clock,
+    /// live-stream and YouTube blocks.
     /// </summary>
     public partial class SignageWindow : Window
     {

@@ -22,7 +22,8 @@ using System.Windows.Input;
 namespace NorvaLix
 {
     /// <summary>
-    /// The signage window: its fields, constructor, once-a-second tick and standby check. It has no XAML.
+    /// The signage window: its fields, constructor, once-a-second tick and standby check. It has
+    /// no XAML.
     /// </summary>
     public partial class SignageWindow : Window
     {
